@@ -366,7 +366,7 @@ public class SlotMachReelMgr : MonoBehaviour
             Debug.LogError("Couldn't restore reels.");
         }
 
-        reelAlgoProvider = new ReelAlgorithms(Machine);
+        reelAlgoProvider = new ReelAlgorithms(Machine, 0);
         reelAlgoProvider.DebugOutput = DebugOutput;
         IsReady = true;
         IsSpinning = false;

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SocialPlatforms;
 using GooglePlayGames;
-using Facebook.Unity;
 
 public class SocialPlatformMgr : MonoBehaviour {
   public static SocialPlatformMgr Inst { get; private set; }
