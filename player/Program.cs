@@ -1,0 +1,35 @@
+// The start of the game: dotnet run --project player [--data DIR] [--hold-key Z] [--seed N]
+// Reads commands one a line (see README); Debug.Log goes to stderr, command output to stdout.
+using System;
+using System.IO;
+using UnityEngine;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".slots-data");
+        KeyCode held = KeyCode.None;
+        int seed = Environment.TickCount;
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            switch (args[i])
+            {
+                case "--data": data = args[i + 1]; break;
+                case "--hold-key": held = (KeyCode)Enum.Parse(typeof(KeyCode), args[i + 1], true); break;
+                case "--seed": seed = int.Parse(args[i + 1]); break;
+                default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
+            }
+        }
+
+        var host = new Host(data, held, seed);
+        Console.WriteLine(host.Show());
+        string line;
+        while (!host.Quit && (line = Console.ReadLine()) != null)
+        {
+            var output = host.Run(line);
+            if (output.Length > 0) Console.WriteLine(output);
+        }
+        return 0;
+    }
+}

@@ -1,0 +1,330 @@
+// The game's scene, built in code as Unity would load it: the objects, their names, their links and the
+// buttons' events. Nothing here plays the game; the scripts in src/ do.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public class SlotsScene
+{
+    public GameObject Canvas, Lobby, Hud, Machine, AgeVerify, ExitPopup, LevelUpPopup;
+    public LobbyScreen LobbyScreen;
+    public SlotMach Mach;
+    public SaveDataMgr SaveMgr;
+    public EventSystem Events;
+
+    /// <summary>Static state the scripts keep across scenes (in Unity too); a fresh start clears it.</summary>
+    public static void ResetStatics()
+    {
+        foreach (var t in new[] { typeof(LobbyScreen), typeof(SaveDataMgr), typeof(LaglessSoundEffectPlayer), typeof(TakeScreenshotHelper),
+            typeof(RewardedMultiplier), typeof(SocialPlatformMgr) })
+        {
+            var p = t.GetProperty("Inst") ?? t.GetProperty("Instance");
+            p.SetValue(null, null);
+        }
+        foreach (var name in new[] { "OnStart", "OnReelsSpinning", "OnReelsStopping", "OnSpinResult" })
+        {
+            typeof(SlotMachReelMgr).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+        }
+        EngineHost.Reset();
+        AndroidDevice.Reset();
+    }
+
+    static GameObject ui(string name, Transform parent, params Type[] types) { return EngineHost.NewUiObject(name, parent, types); }
+
+    static GameObject obj(string name, Transform parent, params Type[] types)
+    {
+        var g = new GameObject(name, types);
+        if (parent != null) g.transform.SetParent(parent, false);
+        return g;
+    }
+
+    static Text label(string name, Transform parent, string text = "")
+    {
+        var t = ui(name, parent, typeof(CanvasRenderer), typeof(Text)).GetComponent<Text>();
+        t.text = text;
+        return t;
+    }
+
+    static Button button(string name, Transform parent, string caption, UnityAction onClick)
+    {
+        var go = ui(name, parent, typeof(CanvasRenderer), typeof(Image), typeof(Button));
+        var b = go.GetComponent<Button>();
+        b.targetGraphic = go.GetComponent<Image>();
+        if (caption != null) label(name + "Label", go.transform, caption);
+        if (onClick != null) b.onClick.AddListener(onClick);
+        return b;
+    }
+
+    static AudioSource sound(string name, Transform parent, string clip = null)
+    {
+        var s = obj(name, parent, typeof(AudioSource)).GetComponent<AudioSource>();
+        if (clip != null) s.clip = new AudioClip { name = clip };
+        return s;
+    }
+
+    static GameObject hidden(GameObject g) { g.SetActive(false); return g; }
+
+    public SlotsScene()
+    {
+        EngineHost.BeginScene();
+
+        SaveMgr = obj("SaveDataMgr", null, typeof(SaveDataMgr)).GetComponent<SaveDataMgr>();
+        SaveMgr.AllowDeleteAtStartup = true;
+        obj("Analytics", null, typeof(GoogleAnalyticsV3));
+        Events = obj("EventSystem", null, typeof(EventSystem)).GetComponent<EventSystem>();
+
+        var sfx = obj("SoundEffects", null, typeof(LaglessSoundEffectPlayer)).GetComponent<LaglessSoundEffectPlayer>();
+        sfx.StreamedClipNames = new string[0];
+        sound("LevelUpSound", sfx.transform, "levelup");
+        sound("CoinSound", sfx.transform, "coins");
+
+        var music = obj("Music", null, typeof(AudioSource), typeof(CrossfadeManager));
+        music.GetComponent<CrossfadeManager>().Source = music.GetComponent<AudioSource>();
+        music.GetComponent<AudioSource>().clip = new AudioClip { name = "default-music" };
+
+        Canvas = ui("Canvas", null, typeof(Canvas));
+        var canvas = Canvas.transform;
+
+        buildMachine(canvas);
+        buildLobby(canvas);
+        buildHud(canvas);
+        buildAgeVerify(canvas);
+        wire();
+
+        EngineHost.EndScene();
+    }
+
+    // ---- the machine ----
+    SlotMachReelMgr reels;
+    SlotMachLineBetMgr lineBets;
+    SpinButtonController spinButton;
+    SlotMachAutoSpin autoSpin;
+    SlotMachPaylineRenderer paylines;
+    SlotMachThemeReplacer machineTheme;
+
+    void buildMachine(Transform canvas)
+    {
+        Machine = ui("Machine", canvas, typeof(SlotMach));
+        Mach = Machine.GetComponent<SlotMach>();
+        var defs = Machine.GetComponent<SlotMachDefs>();
+        reels = Machine.GetComponent<SlotMachReelMgr>();
+        var visuals = Machine.GetComponent<SlotMachVisuals>();
+        var m = Machine.transform;
+
+        obj("MachineCamera", m, typeof(Camera));
+        ui("MachineBackground", m, typeof(CanvasRenderer), typeof(Image));
+
+        // Reels: the source reel stays inactive; the reel manager clones it per reel.
+        var reelCanvas = ui("ReelCanvas", m, typeof(Canvas));
+        var reelRoot = ui("Reels", reelCanvas.transform);
+        reels.ReelSourceRoot = reelRoot;
+        reels.PlayOnBonusSymbol = sound("BonusSymbolSound", m);
+        var source = ui("ReelSource", reelRoot.transform, typeof(CanvasRenderer), typeof(Image), typeof(SlotMachReel));
+        ((RectTransform)source.transform).sizeDelta = new Vector2(150, 450);
+        var reel = source.GetComponent<SlotMachReel>();
+        reel.ScrollsPerSecond = 12f;
+        reel.PlayOnStop = sound("ReelStopSound", source.transform);
+        var cell = ui("Cell", source.transform, typeof(CanvasRenderer), typeof(Image), typeof(ImageAnimator));
+        reel.SymbolCellDisplay = cell.GetComponent<Image>();
+        hidden(source);
+
+        // Paytable: one row is the template the defs clone per symbol.
+        var paytable = ui("Paytable", m);
+        defs.PaytableScaleRoot = paytable;
+        defs.Paytable3xDisplay = label("Paytable3x", paytable.transform, "x3").gameObject;
+        defs.Paytable4xDisplay = label("Paytable4x", paytable.transform, "x4").gameObject;
+        defs.Paytable5xDisplay = label("Paytable5x", paytable.transform, "x5").gameObject;
+        var rows = ui("PaytableRows", paytable.transform);
+        var row = ui("PaytableRow", rows.transform, typeof(PaytableSymbolDisplay));
+        row.GetComponent<PaytableSymbolDisplay>().SymbolIcon = ui("SymbolIcon", row.transform, typeof(CanvasRenderer), typeof(Image)).GetComponent<Image>();
+        for (int i = 3; i <= 5; i++) label("Pays" + i, row.transform);
+        defs.PaytableBonusDisplay = ui("PaytableBonus", paytable.transform);
+        ui("ScatterIcon", defs.PaytableBonusDisplay.transform, typeof(CanvasRenderer), typeof(Image));
+        defs.ScatterSymbolImage = Resources.Load<Sprite>("reel-symbol-sprites/wheel-scatter");
+
+        machineTheme = ui("MachineTheme", m, typeof(SlotMachThemeReplacer)).GetComponent<SlotMachThemeReplacer>();
+        defs.ThemeReplacer = machineTheme;
+
+        // Payline renderer: a source line with a particle per segment and a label at each end.
+        paylines = obj("PaylineRenderer", m, typeof(SlotMachPaylineRenderer)).GetComponent<SlotMachPaylineRenderer>();
+        paylines.Mach = Mach;
+        paylines.LineColors = new[] { Color.yellow, Color.red, Color.green };
+        paylines.OverlapSpreadDistance = 0.05f;
+        paylines.LineLabelDistance = 0.3f;
+        var line = obj("PaylineSource", paylines.transform, typeof(LineRenderer));
+        for (int i = 0; i < 8; i++) obj("Segment" + i, line.transform, typeof(ParticleSystem));
+        for (int i = 0; i < 2; i++) obj("LineNumber" + i, line.transform, typeof(TextMesh));
+
+        // Bet and line controls.
+        var controls = ui("Controls", m, typeof(SlotMachLineBetMgr));
+        lineBets = controls.GetComponent<SlotMachLineBetMgr>();
+        lineBets.SfxAccepted = sound("AcceptedSound", controls.transform);
+        lineBets.SfxDenied = sound("DeniedSound", controls.transform);
+        lineBets.PaylineRenderer = paylines;
+        button("BetUp", controls.transform, "Bet +", lineBets.IncreaseBet);
+        button("BetDown", controls.transform, "Bet -", lineBets.DecreaseBet);
+        button("LinesUp", controls.transform, "Lines +", lineBets.IncreasePaylines);
+        button("LinesDown", controls.transform, "Lines -", lineBets.DecreasePaylines);
+        button("MaxBet", controls.transform, "Max bet", lineBets.MaxBetAndLines);
+        lineBets.BetDisplay = label("BetText", controls.transform);
+        lineBets.LinesDisplay = label("LinesText", controls.transform);
+        lineBets.TotalBetDisplay = label("TotalBetText", controls.transform);
+        lineBets.WinningsDisplay = label("WinningsText", controls.transform);
+
+        spinButton = ui("SpinButton", m, typeof(CanvasRenderer), typeof(Image), typeof(SpinButtonController)).GetComponent<SpinButtonController>();
+        label("SpinLabel", spinButton.transform, "SPIN");
+        spinButton.Machine = Mach;
+        lineBets.SpinButton = spinButton;
+        autoSpin = ui("AutoSpin", m, typeof(SlotMachAutoSpin)).GetComponent<SlotMachAutoSpin>();
+        autoSpin.Machine = Mach;
+        autoSpin.AutoInstructText = label("AutoSpinHint", autoSpin.transform, "Hold to auto-spin");
+        autoSpin.ActivateDuringAutoSpin = hidden(ui("AutoSpinning", autoSpin.transform));
+        label("AutoSpinningText", autoSpin.ActivateDuringAutoSpin.transform, "AUTO");
+        spinButton.AutoSpin = autoSpin;
+
+        // Win display.
+        var bigWin = ui("BigWin", m, typeof(BigWinDisplay)).GetComponent<BigWinDisplay>();
+        bigWin.FadeInTime = 0.5f; bigWin.PauseTime = 1f; bigWin.FadeOutTime = 0.5f;
+        bigWin.CashDisplayText = new[] { label("BigWinText", bigWin.transform) };
+        bigWin.MultiplierDisplay = new[] { label("BigWinMultiplier", bigWin.transform) };
+        visuals.BigWinnerDisplay = bigWin;
+        visuals.WinningPaylineRenderer = paylines;
+        visuals.WinParticles = obj("WinCoins", m, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+        visuals.MinCoinFxSecs = 1f; visuals.MaxCoinFxSecs = 3f;
+        visuals.MinCoinsPerSec = 10; visuals.MaxCoinsPerSec = 100;
+        visuals.SlowMoDuration = 1f; visuals.SlowMoTimeScale = 0.3f;
+        visuals.GlobalMultDisplay = ui("GlobalMultiplier", m);
+        visuals.PlayOnStart = sound("SpinStartSound", m);
+        visuals.PlayWhileSpinning = sound("SpinningSound", m);
+        visuals.PlayOnStop = sound("SpinStopSound", m);
+        visuals.PlayOnWin = sound("WinSound", m);
+        visuals.PlayOnMatch5 = sound("BigWinSound", m);
+        visuals.PlayOnCameraFlash = sound("CameraFlashSound", m);
+        visuals.FlashCam = hidden(obj("FlashCamera", m, typeof(Camera))).GetComponent<Camera>();
+        visuals.FlashCamSaveAnim = hidden(obj("PhotoSave", m, typeof(PhotoSaveAnimation))).GetComponent<PhotoSaveAnimation>();
+        visuals.FlashCamSaveAnim.AnimTime = 0.5f;
+        visuals.FlashCamSaveAnim.TargetScale = 0.2f;
+
+        // Scatter symbols fly from the reels to the bonus; the defs name the bonus game it opens.
+        var earn = obj("BonusEarn", m, typeof(WheelEarnAnimation)).GetComponent<WheelEarnAnimation>();
+        earn.SymbolGraphicSource = hidden(obj("FlyingScatter", earn.transform, typeof(MeshRenderer)));
+        earn.AnimationDestination = (RectTransform)ui("BonusTarget", m).transform;
+        earn.AnimationDuration = 1.5f;
+        earn.ScaleAtStart = 1f; earn.ScaleAtDestination = 2f;
+        earn.BonusSoundEffect = sound("BonusSound", earn.transform);
+        visuals.WheelReelAnimation = earn;
+
+        var shots = obj("Screenshots", null, typeof(TakeScreenshotHelper)).GetComponent<TakeScreenshotHelper>();
+        shots.Machine = Mach;
+        shots.MainCam = m.Find("MachineCamera").GetComponent<Camera>();
+        shots.DisabledDuringScreenshot = new[] { spinButton.gameObject };
+        shots.CamSwapCanvases = new[] { reelCanvas.GetComponent<Canvas>() };
+
+        hidden(Machine);
+    }
+
+    // ---- the lobby ----
+    const int MachineSlots = 3;
+
+    void buildLobby(Transform canvas)
+    {
+        Lobby = ui("Lobby", canvas, typeof(LobbyScreen));
+        LobbyScreen = Lobby.GetComponent<LobbyScreen>();
+        LobbyScreen.BuiltInDefFilename = "defs/lobby";
+        LobbyScreen.IgnoreServerConfig = true;
+        LobbyScreen.SaveMgr = SaveMgr;
+        LobbyScreen.Machine = Mach;
+        LobbyScreen.UnlockOverlayName = "Locked";
+        LobbyScreen.PlayOnClick = sound("MachineClickSound", Lobby.transform);
+        LobbyScreen.PlayOnClickedLocked = sound("LockedSound", Lobby.transform);
+        ui("LobbyBackground", Lobby.transform, typeof(CanvasRenderer), typeof(Image));
+        LobbyScreen.LobbyThemeReplacer = ui("LobbyTheme", Lobby.transform, typeof(SlotMachThemeReplacer)).GetComponent<SlotMachThemeReplacer>();
+        LobbyScreen.MachineButtons = new Button[MachineSlots];
+        LobbyScreen.MachineModels = new Renderer[MachineSlots];
+        for (int i = 0; i < MachineSlots; i++)
+        {
+            var b = button("Machine" + (i + 1), Lobby.transform, null, null);
+            LobbyScreen.MachineButtons[i] = b;
+            LobbyScreen.MachineModels[i] = obj("Thumbnail" + (i + 1), b.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+            var overlay = ui("Locked", b.transform);
+            label("LockedText", overlay.transform, "Unlocks at level {0}");
+        }
+        label("LobbyTitle", Lobby.transform, "Choose a machine");
+    }
+
+    // ---- heads-up display: balance, level, back key, level-up popup, exit popup ----
+    SlotMachHud hud;
+    LevelUpMgr levelUp;
+
+    void buildHud(Transform canvas)
+    {
+        Hud = ui("Hud", canvas, typeof(SlotMachHud), typeof(CashDisplay));
+        hud = Hud.GetComponent<SlotMachHud>();
+        var cash = Hud.GetComponent<CashDisplay>();
+        cash.BalanceDisplays = new[] { label("Balance", Hud.transform).gameObject };
+        cash.XpLevelDisplay = label("Level", Hud.transform);
+        cash.XpTotalDisplay = label("Xp", Hud.transform);
+        cash.XpNextLvDisplay = label("XpNextLevel", Hud.transform);
+        cash.XpProgressDisplay = ui("XpBar", Hud.transform, typeof(Slider)).GetComponent<Slider>();
+
+        hud.Lobby = LobbyScreen;
+        hud.Machine = Mach;
+        hud.PaylineRenderer = paylines;
+        hud.LobbyTransition = hidden(ui("LobbyTransition", Hud.transform));
+        ExitPopup = hidden(ui("ExitPopup", Hud.transform));
+        label("ExitQuestion", ExitPopup.transform, "Leave the game?");
+        button("Quit", ExitPopup.transform, "Quit", hud.QuitApplication);
+        button("Stay", ExitPopup.transform, "Stay", () => ExitPopup.SetActive(false));
+        hud.ExitGamePopup = ExitPopup;
+        hud.MachineOnlyObjs = new[] { button("Back", Hud.transform, "Lobby", hud.GoToLobby).gameObject };
+        hud.LobbyOnlyObjs = new GameObject[0];
+
+        levelUp = ui("LevelUp", Hud.transform, typeof(LevelUpMgr)).GetComponent<LevelUpMgr>();
+        levelUp.Machine = Mach;
+        levelUp.AutoSpinToCancel = spinButton;
+        LevelUpPopup = hidden(ui("LevelUpPopup", levelUp.transform));
+        label("LevelUpTitle", LevelUpPopup.transform, "LEVEL UP!");
+        levelUp.LvDisplay = label("LevelUpLevel", LevelUpPopup.transform);
+        levelUp.PrizeDisplay = label("LevelUpPrize", LevelUpPopup.transform);
+        button("LevelUpOk", LevelUpPopup.transform, "OK", () => LevelUpPopup.SetActive(false));
+        levelUp.LvUpPopup = LevelUpPopup;
+        LobbyScreen.LvUpMgr = levelUp;
+        LobbyScreen.Hud = hud;
+        hud.EscToLobbyWhenInactive = new[] { ExitPopup, LevelUpPopup };
+        Mach.BlockSpinWhenActive = new[] { LevelUpPopup };
+    }
+
+    // ---- age gate: keypad buttons enter the digit on their label ----
+    void buildAgeVerify(Transform canvas)
+    {
+        AgeVerify = ui("AgeVerify", canvas, typeof(AgeVerifyScreen));
+        var age = AgeVerify.GetComponent<AgeVerifyScreen>();
+        label("AgeQuestion", AgeVerify.transform, "Enter your age");
+        age.AgeDisplayText = label("AgeText", AgeVerify.transform);
+        for (int d = 0; d <= 9; d++) button("Key" + d, AgeVerify.transform, d.ToString(), age.EnterDigit);
+        button("Backspace", AgeVerify.transform, "<", age.Backspace);
+        button("Clear", AgeVerify.transform, "C", age.ClearEntry);
+        age.ConfirmButton = button("Confirm", AgeVerify.transform, "OK", null);
+        age.IncorrectInputDialog = hidden(ui("IncorrectInput", AgeVerify.transform));
+        label("IncorrectInputText", age.IncorrectInputDialog.transform, "Please enter your age again.");
+        button("IncorrectInputOk", age.IncorrectInputDialog.transform, "OK", () => age.IncorrectInputDialog.SetActive(false));
+        age.EntryBlockedDialog = hidden(ui("EntryBlocked", AgeVerify.transform));
+        label("EntryBlockedText", age.EntryBlockedDialog.transform, "Entry is locked. Try again later.");
+        LobbyScreen.AgeVerifierScreen = age;
+        hidden(AgeVerify);
+    }
+
+    void wire()
+    {
+        var roots = new[] { Lobby, Machine };
+        machineTheme.AlternateSearchRoots = roots;
+        LobbyScreen.LobbyThemeReplacer.AlternateSearchRoots = roots;
+        var music = GameObject.Find("Music").GetComponent<CrossfadeManager>();
+        machineTheme.BgmCrossfadeMgr = music;
+        LobbyScreen.LobbyThemeReplacer.BgmCrossfadeMgr = music;
+    }
+}

@@ -1,0 +1,56 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>J3: entering a machine.</summary>
+public class MachineTests
+{
+    [Fact]
+    public void AnUnlockedMachineOpensAfterTheAgeGateWithReelsPaytableAndBets()
+    {
+        var host = Game.Start();
+        host.Run("click Machine1");
+        Assert.NotNull(host.Find("AgeVerify"));
+        Assert.Null(host.Find("SpinButton"));
+
+        Game.EnterMachine(host, 1);
+        var screen = host.Show();
+
+        Assert.Equal("fruit", Game.State.ActiveMachineName);
+        Assert.Null(host.Find("Lobby"));
+        Assert.Contains("reels:", screen);
+        Assert.Equal(5, host.Scene.Mach.Reels.ReelCount);
+        Assert.Equal(5, host.Scene.Machine.GetComponentsInChildren<PaytableSymbolDisplay>().Length);
+        Assert.Contains("BetText: 1 / 25", screen);
+        Assert.Contains("LinesText: 1 / 9", screen);
+    }
+
+    [Fact]
+    public void ALockedMachineOnlyPlaysTheLockedSound()
+    {
+        var host = Game.Start();
+        host.Run("click Machine3");
+        Assert.Equal(1, host.Find("LockedSound").GetComponent<AudioSource>().PlayCount);
+        Assert.Null(host.Find("AgeVerify"));
+        Assert.NotNull(host.Find("Lobby"));
+    }
+
+    [Fact]
+    public void BetListIsSortedWithDuplicatesDropped()
+    {
+        var host = Game.EnterMachine(Game.Start(), 2);
+        Assert.Equal(new long[] { 2, 5, 10, 20 }, host.Scene.Mach.Defs.BetAmounts);
+    }
+
+    [Fact]
+    public void TheSavedBoardIsRestoredWhenTheMachineIsEnteredAgain()
+    {
+        var dir = Game.NewDataDir();
+        var host = Game.EnterMachine(Game.Start(dir), 1);
+        host.Run("click SpinButton");
+        host.Run("wait 6");
+        var board = host.Show().Split("reels:")[1];
+
+        host = Game.EnterMachine(Game.Start(dir), 1);
+        Assert.Equal(board, host.Show().Split("reels:")[1]);
+    }
+}
