@@ -161,10 +161,10 @@ public class Host
         foreach (var go in EngineHost.AllObjects().Where(g => g.activeInHierarchy))
         {
             var t = go.GetComponent<Text>();
-            if (t != null && t.enabled && !string.IsNullOrEmpty(t.text) && go.GetComponentInParent<Button>() == null)
+            if (t != null && t.enabled && t.color.a > 0 && !string.IsNullOrEmpty(t.text) && go.GetComponentInParent<Button>() == null)
                 sb.AppendLine(go.name + ": " + t.text);
             var mr = go.GetComponent<MeshRenderer>();
-            if (mr != null && mr.enabled && mr.material.mainTexture != null) sb.AppendLine(go.name + ": [" + mr.material.mainTexture.name + "]");
+            if (mr != null && mr.enabled && mr.material.mainTexture != null && mr.material.mainTexture.name != "") sb.AppendLine(go.name + ": [" + mr.material.mainTexture.name + "]");
             var tm = go.GetComponent<TextMesh>();
             if (tm != null && !string.IsNullOrEmpty(tm.text)) sb.AppendLine(go.name + ": " + tm.text);
         }

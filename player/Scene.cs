@@ -218,6 +218,14 @@ public class SlotsScene
         earn.BonusSoundEffect = sound("BonusSound", earn.transform);
         visuals.WheelReelAnimation = earn;
 
+        // Lights around the frame, laid out from the machine camera's view.
+        visuals.Lights = obj("Lights", m, typeof(LightManager)).GetComponent<LightManager>();
+        visuals.Lights.SizingCamera = m.Find("MachineCamera").GetComponent<Camera>();
+        visuals.Lights.MinimumSpacing = 2f;
+        visuals.Lights.TexOn = new Texture2D(2, 2);
+        visuals.Lights.TexOff = new Texture2D(2, 2);
+        obj("Light", visuals.Lights.transform, typeof(MeshRenderer));
+
         var shots = obj("Screenshots", null, typeof(TakeScreenshotHelper)).GetComponent<TakeScreenshotHelper>();
         shots.Machine = Mach;
         shots.MainCam = m.Find("MachineCamera").GetComponent<Camera>();

@@ -411,15 +411,16 @@ public class LobbyScreen : MonoBehaviour
         // decorate lobby with 'load machine' buttons (already done, but icon can change with mods),
         // apply level ups, etc.
 
-        LobbyThemeReplacer.SetTheme(lobbyTheme);
-        Debug.Log("Lobby loaded - ready to go!");
-
         SlotPlayerData pd = SaveDataMgr.Inst.PlayerState;
         // Level-up mods are reapplied on every reset, so each one must be safe to merge more than
         // once.
         List<Dictionary<string, object>> mods = LvUpMgr.GetModsActiveAtLevel(pd.Level);
         for (int ix = 0; ix < mods.Count; ix++)
             ApplyMod(mods[ix]);
+
+        // The theme goes on after the mods, so a mod that changes it shows from the start.
+        LobbyThemeReplacer.SetTheme(lobbyTheme);
+        Debug.Log("Lobby loaded - ready to go!");
     }
 
 

@@ -537,8 +537,7 @@ public class SlotPlayerData
     public long AgeVerifyUnlockTicks
     {
         get { return (long)Data["ageVerifyUnlock"]; }
-        // Does not call advanceNewState.
-        set { Data["ageVerifyUnlock"] = value; }
+        set { setNewValue("ageVerifyUnlock", value); }
     }
 
     /// <summary>
