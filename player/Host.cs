@@ -138,7 +138,7 @@ public class Host
         if (go == null) return "no object named " + name;
         var words = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         var target = words[0].Split('.');
-        var comp = go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == target[0]);
+        object comp = target[0] == "GameObject" ? go : (object)go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == target[0]);
         if (comp == null) return "no component " + target[0] + " on " + name;
         var args = words.Skip(1).ToArray();
         var method = comp.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
@@ -146,7 +146,11 @@ public class Host
         if (method == null) return "no method " + words[0] + " taking " + args.Length + " arguments";
         var ps = method.GetParameters();
         var values = new object[args.Length];
-        for (int i = 0; i < args.Length; i++) values[i] = Convert.ChangeType(args[i], ps[i].ParameterType, CultureInfo.InvariantCulture);
+        for (int i = 0; i < args.Length; i++)
+        {
+            values[i] = ps[i].ParameterType == typeof(Dictionary<string, object>) ? MiniJSON.Json.Deserialize(args[i])
+                : Convert.ChangeType(args[i], ps[i].ParameterType, CultureInfo.InvariantCulture);
+        }
         object result;
         try { result = method.Invoke(comp, values); }
         catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); return "error: " + ex.InnerException.Message; }

@@ -217,6 +217,8 @@ public class SlotsScene
         earn.ScaleAtStart = 1f; earn.ScaleAtDestination = 2f;
         earn.BonusSoundEffect = sound("BonusSound", earn.transform);
         visuals.WheelReelAnimation = earn;
+        buildWheel(m);
+        buildPachinko(m);
 
         // Lights around the frame, laid out from the machine camera's view.
         visuals.Lights = obj("Lights", m, typeof(LightManager)).GetComponent<LightManager>();
@@ -233,6 +235,110 @@ public class SlotsScene
         shots.CamSwapCanvases = new[] { reelCanvas.GetComponent<Canvas>() };
 
         hidden(Machine);
+    }
+
+    // ---- bonus games, named as the machine defs' "scatter" says ----
+    public GameObject Wheel, Pachinko;
+
+    static BigWinDisplay winDisplay(string name, Transform parent)
+    {
+        var win = ui(name, parent, typeof(BigWinDisplay)).GetComponent<BigWinDisplay>();
+        win.FadeInTime = 0.5f; win.PauseTime = 1f; win.FadeOutTime = 0.5f;
+        win.CashDisplayText = new[] { label(name + "Text", win.transform) };
+        win.MultiplierDisplay = new Text[0];
+        return win;
+    }
+
+    void buildWheel(Transform m)
+    {
+        Wheel = obj("BonusWheel", m, typeof(BoxCollider2D), typeof(BonusWheel));
+        Wheel.GetComponent<BoxCollider2D>().size = new Vector2(6, 6);
+        Wheel.GetComponent<BoxCollider2D>().isTrigger = true;
+        var wheel = Wheel.GetComponent<BonusWheel>();
+        var spinning = obj("WheelDisc", obj("WheelParent", Wheel.transform).transform, typeof(Rigidbody2D)).GetComponent<Rigidbody2D>();
+        spinning.gravityScale = 0f;
+        wheel.RotatingWheel = spinning;
+        wheel.CloneSource = hidden(obj("SliceSource", Wheel.transform));
+        obj("SliceValue", wheel.CloneSource.transform, typeof(TextMesh));
+        wheel.PointerRoot = obj("WheelPointer", Wheel.transform).transform;
+        wheel.PointerDisplacementAngle = 20f;
+        wheel.BaseSliceValues = new[] { 50, 100, 200, 500, 100, 250, 1000, 150 };
+        wheel.Radius = 2f;
+        wheel.SpinInitialSpeed = 720f;
+        wheel.SecsOfFreeSpin = 1f;
+        wheel.StoppingCutoffSpeed = 90f;
+        wheel.AngDragWhileSlowing = 0.8f;
+        wheel.AngDragWhileStopping = 3f;
+        wheel.HideOnSpin = new[] { label("TapToSpin", Wheel.transform, "Tap the wheel to spin!").gameObject };
+        wheel.WinningsDisplay = winDisplay("WheelWin", Wheel.transform);
+        wheel.PSystem = obj("WheelCoins", Wheel.transform, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
+        wheel.ParticlesDuration = 2f;
+        wheel.SfxClicking = sound("WheelClicking", Wheel.transform);
+        wheel.SfxShowWinnings = sound("WheelWinSound", Wheel.transform);
+        hidden(Wheel);
+    }
+
+    static GameObject staticBox(string name, Transform parent, float x, float y, float w, float h)
+    {
+        var box = obj(name, parent, typeof(BoxCollider2D));
+        box.transform.localPosition = new Vector3(x, y, 0);
+        box.GetComponent<BoxCollider2D>().size = new Vector2(w, h);
+        return box;
+    }
+
+    void buildPachinko(Transform m)
+    {
+        Pachinko = obj("Pachinko", m, typeof(PachinkoMinigame));
+        var game = Pachinko.GetComponent<PachinkoMinigame>();
+        var board = Pachinko.transform;
+        game.WinningsDisplay = winDisplay("PachinkoWin", board);
+        game.SfxShowWinnings = sound("PachinkoWinSound", board);
+        game.ActiveSlotColor = Color.yellow;
+        game.PayoutBaseValues = new[] { 100, 20, 50, 20, 100 };
+        game.DisplayText = new TextMesh[5];
+        game.SlotTriggers = new PachinkoLandingSlot[5];
+        for (int i = 0; i < 5; i++)
+        {
+            float x = -4f + 2f * i;
+            var slot = staticBox("Slot" + (i + 1), board, x, -4.5f, 1.6f, 1f);
+            slot.GetComponent<BoxCollider2D>().isTrigger = true;
+            game.SlotTriggers[i] = slot.AddComponent<PachinkoLandingSlot>();
+            game.DisplayText[i] = obj("SlotValue" + (i + 1), slot.transform, typeof(TextMesh)).GetComponent<TextMesh>();
+            if (i < 4) staticBox("SlotWall" + (i + 1), board, x + 1f, -4.5f, 0.2f, 1.2f);
+        }
+        staticBox("Floor", board, 0f, -5.5f, 12f, 1f);
+        staticBox("LeftSide", board, -5.5f, 0f, 1f, 12f);
+        staticBox("RightSide", board, 5.5f, 0f, 1f, 12f);
+        var lit = new Texture2D(2, 2);
+        for (int row = 0; row < 4; row++)
+            for (int col = 0; col < 5 - row % 2; col++)
+            {
+                var peg = obj("Peg", board, typeof(CircleCollider2D), typeof(MeshRenderer), typeof(TextureSwapOnHit));
+                peg.transform.localPosition = new Vector3(-4f + 2f * col + (row % 2), 2.5f - 1.6f * row, 0);
+                peg.GetComponent<CircleCollider2D>().radius = 0.15f;
+                var swap = peg.GetComponent<TextureSwapOnHit>();
+                swap.TexOnHit = lit;
+                swap.TextureSwapDuration = 0.2f;
+            }
+        var bumper = obj("Bumper", board, typeof(CircleCollider2D), typeof(PachinkoTrigger));
+        bumper.transform.localPosition = new Vector3(4.2f, -2.6f, 0);
+        bumper.GetComponent<CircleCollider2D>().isTrigger = true;
+        bumper.GetComponent<PachinkoTrigger>().ActivationDuration = 1f;
+        bumper.GetComponent<PachinkoTrigger>().RepulsionForce = 4f;
+        bumper.GetComponent<PachinkoTrigger>().ActivateWhileTriggered = hidden(obj("BumperLit", bumper.transform));
+
+        // Coin controls: one drop button a lane, each dropping its own coin; cloned on every game.
+        game.CoinControlSource = obj("CoinControls", board);
+        for (int i = 0; i < 3; i++)
+        {
+            var drop = obj("Drop" + (i + 1), game.CoinControlSource.transform, typeof(BoxCollider), typeof(OnMouseUpAction));
+            drop.transform.localPosition = new Vector3(-2.7f + 2.6f * i, 4.5f, 0);
+            var coin = hidden(obj("Coin", drop.transform, typeof(Rigidbody2D), typeof(CircleCollider2D)));
+            coin.GetComponent<CircleCollider2D>().radius = 0.3f;
+            drop.GetComponent<OnMouseUpAction>().ActivateOnTrigger = new[] { coin };
+        }
+        button("DropCoins", board, "Drop coins", game.DropRandomBalls);
+        hidden(Pachinko);
     }
 
     // ---- the lobby ----
@@ -303,7 +409,37 @@ public class SlotsScene
         LobbyScreen.LvUpMgr = levelUp;
         LobbyScreen.Hud = hud;
         hud.EscToLobbyWhenInactive = new[] { ExitPopup, LevelUpPopup };
-        Mach.BlockSpinWhenActive = new[] { LevelUpPopup };
+        Mach.BlockSpinWhenActive = new[] { LevelUpPopup, Wheel, Pachinko };
+        buildTimedBonus(Hud.transform);
+    }
+
+    // ---- timed bonus: a countdown, then a chest drops, opens and pays ----
+    TimedBonusController timedBonus;
+
+    void buildTimedBonus(Transform hudRoot)
+    {
+        var chestRoot = obj("BonusChest", null, typeof(BonusChest));
+        var chest = chestRoot.GetComponent<BonusChest>();
+        chest.Chest = hidden(obj("Chest", chestRoot.transform, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(MeshRenderer))).GetComponent<Rigidbody2D>();
+        chest.Chest.transform.localPosition = new Vector3(0, 6, 0);
+        chest.Chest.GetComponent<MeshRenderer>().material.mainTextureScale = new Vector2(0.25f, 1f);
+        staticBox("ChestFloor", chestRoot.transform, 0, -2, 10, 1);
+        chest.WinningsDisplay = winDisplay("ChestWin", chestRoot.transform);
+        chest.FinalDelay = 0.5f;
+        chest.PlayOnBeginOpen = sound("ChestOpenSound", chestRoot.transform);
+        chest.PlayForWinnings = sound("ChestWinSound", chestRoot.transform);
+        hidden(chestRoot);
+
+        timedBonus = ui("TimedBonus", hudRoot, typeof(TimedBonusController)).GetComponent<TimedBonusController>();
+        timedBonus.BonusGiver = chest;
+        timedBonus.TimeBetweenBonuses = 2 * 3600;
+        timedBonus.PossibleBonusBaseValues = new[] { 100, 150, 200, 300 };
+        timedBonus.ActiveWhenWaiting = ui("BonusWaiting", timedBonus.transform);
+        label("BonusWaitingText", timedBonus.ActiveWhenWaiting.transform, "Next bonus in");
+        timedBonus.TimeRemainingDisplay = label("BonusCountdown", timedBonus.ActiveWhenWaiting.transform);
+        timedBonus.ActiveWhenReady = ui("BonusReady", timedBonus.transform);
+        button("ClaimBonus", timedBonus.ActiveWhenReady.transform, "Collect bonus!", timedBonus.ClaimBonus);
+        timedBonus.BlinkWhenReady = new[] { ui("BonusGlow", timedBonus.transform, typeof(CanvasRenderer), typeof(BlinkRenderer)).GetComponent<BlinkRenderer>() };
     }
 
     // ---- age gate: keypad buttons enter the digit on their label ----
@@ -323,6 +459,7 @@ public class SlotsScene
         age.EntryBlockedDialog = hidden(ui("EntryBlocked", AgeVerify.transform));
         label("EntryBlockedText", age.EntryBlockedDialog.transform, "Entry is locked. Try again later.");
         LobbyScreen.AgeVerifierScreen = age;
+        timedBonus.AgeVerifier = age;
         hidden(AgeVerify);
     }
 

@@ -167,6 +167,15 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Collision and trigger messages reach disabled scripts too, as in Unity.</summary>
+        internal static void SendPhysicsMessage(GameObject go, string name, object arg)
+        {
+            foreach (var c in go.components.ToList())
+            {
+                if (c is MonoBehaviour mb && mb.awoken && go.activeInHierarchy && !mb.destroyed) CallMessage(mb, name, arg);
+            }
+        }
+
         static List<MonoBehaviour> liveBehaviours()
         {
             var list = new List<MonoBehaviour>();

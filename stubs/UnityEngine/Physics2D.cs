@@ -56,8 +56,8 @@ namespace UnityEngine
                     if (a.isTrigger || b.isTrigger)
                     {
                         string msg = first ? "OnTriggerEnter2D" : "OnTriggerStay2D";
-                        EngineHost.SendMessage(a.gameObject, msg, b);
-                        EngineHost.SendMessage(b.gameObject, msg, a);
+                        EngineHost.SendPhysicsMessage(a.gameObject, msg, b);
+                        EngineHost.SendPhysicsMessage(b.gameObject, msg, a);
                         continue;
                     }
                     // push moves b out of a.
@@ -66,12 +66,13 @@ namespace UnityEngine
                     else a.attachedRigidbody.resolve(-push);
                     if (first)
                     {
-                        EngineHost.SendMessage(a.gameObject, "OnCollisionEnter2D", new Collision2D(b));
-                        EngineHost.SendMessage(b.gameObject, "OnCollisionEnter2D", new Collision2D(a));
+                        EngineHost.SendPhysicsMessage(a.gameObject, "OnCollisionEnter2D", new Collision2D(b));
+                        EngineHost.SendPhysicsMessage(b.gameObject, "OnCollisionEnter2D", new Collision2D(a));
                     }
                 }
             touching.Clear();
             touching.UnionWith(now);
+            foreach (var rb in bodies) rb.checkSleep(dt);
         }
     }
 
@@ -118,6 +119,12 @@ namespace UnityEngine
             if (freezeRotation) angVel = 0;
             position += vel * dt;
             if (angVel != 0) rotation = rotation + angVel * dt;
+        }
+
+        /// <summary>After the contacts are resolved: a body that stayed still long enough falls asleep.</summary>
+        internal void checkSleep(float dt)
+        {
+            if (sleeping || bodyType != RigidbodyType2D.Dynamic) return;
             if (vel.magnitude < Physics2D.linearSleepTolerance && Mathf.Abs(angVel) < Physics2D.angularSleepTolerance)
             {
                 if ((sleepTimer += dt) >= Physics2D.timeToSleep) Sleep();
