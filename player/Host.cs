@@ -16,7 +16,7 @@ public class Host
     public readonly SlotsScene Scene;
 
     /// <summary>Starts the game: settings first, as the device would have them, then the scene and its first second.</summary>
-    public Host(string dataDir, KeyCode heldKey = KeyCode.None, int seed = 1)
+    public Host(string dataDir, KeyCode heldKey = KeyCode.None, int seed = 1, string remoteDefsUrl = null)
     {
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
@@ -26,7 +26,7 @@ public class Host
         Directory.CreateDirectory(dataDir);
         PlayerPrefs.Reload();
         if (heldKey != KeyCode.None) Input.PressKey(heldKey);
-        Scene = new SlotsScene();
+        Scene = new SlotsScene(remoteDefsUrl);
         EngineHost.Run(1f);
         if (heldKey != KeyCode.None) Input.ReleaseKey(heldKey);
     }
@@ -165,15 +165,15 @@ public class Host
         foreach (var go in EngineHost.AllObjects().Where(g => g.activeInHierarchy))
         {
             var t = go.GetComponent<Text>();
-            if (t != null && t.enabled && t.color.a > 0 && !string.IsNullOrEmpty(t.text) && go.GetComponentInParent<Button>() == null)
-                sb.AppendLine(go.name + ": " + t.text);
+            if (t != null && t.enabled && t.color.a > 0 && !string.IsNullOrEmpty(t.text))
+                sb.AppendLine(go.name + ": " + t.text.Trim().Replace("\n", " / "));
             var mr = go.GetComponent<MeshRenderer>();
             if (mr != null && mr.enabled && mr.material.mainTexture != null && mr.material.mainTexture.name != "") sb.AppendLine(go.name + ": [" + mr.material.mainTexture.name + "]");
             var tm = go.GetComponent<TextMesh>();
             if (tm != null && !string.IsNullOrEmpty(tm.text)) sb.AppendLine(go.name + ": " + tm.text);
         }
         var buttons = EngineHost.AllObjects().Where(g => g.activeInHierarchy && g.GetComponent<Selectable>() != null && g.GetComponent<Selectable>().interactable)
-            .Select(g => { var l = g.GetComponentInChildren<Text>(); return l == null || l.text == "" ? g.name : g.name + " [" + l.text + "]"; });
+            .Select(g => g.name);
         sb.AppendLine("buttons: " + string.Join(", ", buttons));
         if (Scene.Machine.activeInHierarchy && (Scene.Mach.Reels.IsReady || Scene.Mach.Reels.IsSpinning))
         {

@@ -1,4 +1,4 @@
-// The start of the game: dotnet run --project player [--data DIR] [--hold-key Z] [--seed N]
+// The start of the game: dotnet run --project player [--data DIR] [--hold-key Z] [--seed N] [--defs-url URL]
 // Reads commands one a line (see README); Debug.Log goes to stderr, command output to stdout.
 using System;
 using System.IO;
@@ -11,6 +11,7 @@ public static class Program
         string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".slots-data");
         KeyCode held = KeyCode.None;
         int seed = Environment.TickCount;
+        string defsUrl = null;
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
             switch (args[i])
@@ -18,11 +19,12 @@ public static class Program
                 case "--data": data = args[i + 1]; break;
                 case "--hold-key": held = (KeyCode)Enum.Parse(typeof(KeyCode), args[i + 1], true); break;
                 case "--seed": seed = int.Parse(args[i + 1]); break;
+                case "--defs-url": defsUrl = args[i + 1]; break;
                 default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
             }
         }
 
-        var host = new Host(data, held, seed);
+        var host = new Host(data, held, seed, defsUrl);
         Console.WriteLine(host.Show());
         string line;
         while (!host.Quit && (line = Console.ReadLine()) != null)

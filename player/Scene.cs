@@ -25,6 +25,11 @@ public class SlotsScene
             var p = t.GetProperty("Inst") ?? t.GetProperty("Instance");
             p.SetValue(null, null);
         }
+        typeof(SoomlaStoreDefs).GetField("isInit", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
+        Soomla.Store.SoomlaStore.Reset();
+        Soomla.Store.StoreEvents.Reset();
+        UnityEngine.Advertisements.Advertisement.Reset();
+        GooglePlayGames.PlayGamesPlatform.Reset();
         foreach (var name in new[] { "OnStart", "OnReelsSpinning", "OnReelsStopping", "OnSpinResult" })
         {
             typeof(SlotMachReelMgr).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
@@ -68,8 +73,12 @@ public class SlotsScene
 
     static GameObject hidden(GameObject g) { g.SetActive(false); return g; }
 
-    public SlotsScene()
+    readonly string remoteDefsUrl;
+
+    /// <param name="remoteDefsUrl">Where the lobby fetches its defs; null keeps to the built-in ones.</param>
+    public SlotsScene(string remoteDefsUrl = null)
     {
+        this.remoteDefsUrl = remoteDefsUrl;
         EngineHost.BeginScene();
 
         SaveMgr = obj("SaveDataMgr", null, typeof(SaveDataMgr)).GetComponent<SaveDataMgr>();
@@ -93,6 +102,7 @@ public class SlotsScene
         buildLobby(canvas);
         buildHud(canvas);
         buildAgeVerify(canvas);
+        buildServices(canvas);
         wire();
 
         EngineHost.EndScene();
@@ -348,8 +358,9 @@ public class SlotsScene
     {
         Lobby = ui("Lobby", canvas, typeof(LobbyScreen));
         LobbyScreen = Lobby.GetComponent<LobbyScreen>();
-        LobbyScreen.BuiltInDefFilename = "defs/lobby";
-        LobbyScreen.IgnoreServerConfig = true;
+        LobbyScreen.BuiltInDefFilename = "lobby";
+        LobbyScreen.RemoteDefUrl = remoteDefsUrl;
+        LobbyScreen.IgnoreServerConfig = remoteDefsUrl == null;
         LobbyScreen.SaveMgr = SaveMgr;
         LobbyScreen.Machine = Mach;
         LobbyScreen.UnlockOverlayName = "Locked";
@@ -461,6 +472,77 @@ public class SlotsScene
         LobbyScreen.AgeVerifierScreen = age;
         timedBonus.AgeVerifier = age;
         hidden(AgeVerify);
+    }
+
+    // ---- services: ads and the multiplier, the coin store, promo codes, sign-in ----
+    public GameObject Store, Promo;
+
+    void buildServices(Transform canvas)
+    {
+        var prefabs = hidden(obj("Prefabs", null));
+        var ads = obj("Ads", null, typeof(UnityRewardedVideoAd), typeof(AdViewRewarder), typeof(PeriodicInterstitialActivator));
+        ads.GetComponent<PeriodicInterstitialActivator>().AdController = ads.GetComponent<AdViewRewarder>();
+
+        var multi = ui("Multiplier", Hud.transform, typeof(RewardedMultiplier)).GetComponent<RewardedMultiplier>();
+        multi.UnityAdRewarder = ads.GetComponent<UnityRewardedVideoAd>();
+        multi.SpinsBetweenBonuses = 10;
+        multi.ActiveWhenWaiting = ui("MultiplierActive", multi.transform);
+        label("MultiplierTitle", multi.ActiveWhenWaiting.transform, "x2 wins for");
+        multi.TimeRemainingDisplay = label("MultiplierSpins", multi.ActiveWhenWaiting.transform);
+        multi.ActiveWhenReady = ui("MultiplierReady", multi.transform);
+        var noAd = hidden(ui("NoAdPopup", multi.transform));
+        label("NoAdText", noAd.transform, "No video right now. Try again later.");
+        button("NoAdOk", noAd.transform, "OK", () => noAd.SetActive(false));
+        button("WatchAd", multi.ActiveWhenReady.transform, "Watch a video: x2 wins", () => multi.UnityAdRewarder.ShowAd(noAd));
+        multi.BlinkWhenReady = new BlinkRenderer[0];
+        multi.AdWinningsDisplay = label("AdEarned", multi.transform);
+        hud.MachineOnlyObjs = hud.MachineOnlyObjs.Concat(new[] { multi.gameObject }).ToArray();
+        hidden(multi.gameObject);
+
+        Store = ui("Store", canvas, typeof(SoomlaStoreDefs), typeof(AnalyticsScreenLog), typeof(AnalyticsEventLog));
+        Store.GetComponent<AnalyticsScreenLog>().ScreenName = "Store";
+        var opened = Store.GetComponent<AnalyticsEventLog>();
+        opened.Category = "store"; opened.Action = "open"; opened.Label = "Store";
+        var storeDefs = Store.GetComponent<SoomlaStoreDefs>();
+        storeDefs.ShowWhileLoadingIAP = hidden(ui("StoreLoading", Store.transform));
+        label("StoreLoadingText", storeDefs.ShowWhileLoadingIAP.transform, "Contacting the store...");
+        for (int i = 1; i <= SoomlaStoreDefs.CoinPrices.Length; i++)
+        {
+            int id = i;
+            var pack = button("Pack" + i, Store.transform, null, () => storeDefs.BuyCash(id)).gameObject.AddComponent<BuyCashButton>();
+            pack.IapIdNumber = i;
+            pack.InitialAmount = label("Pack" + i + "Coins", pack.transform);
+            pack.BonusPercent = label("Pack" + i + "Bonus", pack.transform);
+            pack.TotalAmount = label("Pack" + i + "Total", pack.transform);
+            pack.RealmoneyPrice = label("Pack" + i + "Price", pack.transform);
+        }
+        button("CloseStore", Store.transform, "Close", () => Store.SetActive(false));
+        hidden(Store);
+        button("StoreButton", Hud.transform, "Buy coins", () => Store.SetActive(true));
+
+        Promo = ui("Promo", canvas, typeof(PromoCodeSubmit), typeof(AnalyticsScreenLog));
+        Promo.GetComponent<AnalyticsScreenLog>().ScreenName = "Promo";
+        var promo = Promo.GetComponent<PromoCodeSubmit>();
+        var input = ui("PromoInput", Promo.transform, typeof(InputField)).GetComponent<InputField>();
+        input.textComponent = label("PromoText", input.transform);
+        promo.SubmitButton = button("SubmitPromo", Promo.transform, "Submit", () => promo.SubmitCode(input.textComponent)).gameObject;
+        promo.ResultsModal = ui("PromoResult", prefabs.transform);
+        label("PromoResultText", promo.ResultsModal.transform);
+        button("ClosePromo", Promo.transform, "Close", () => Promo.SetActive(false));
+        hidden(Promo);
+        button("PromoButton", Hud.transform, "Promo code", () => Promo.SetActive(true));
+
+        var social = ui("Social", Hud.transform, typeof(SocialPlatformMgr)).GetComponent<SocialPlatformMgr>();
+        social.SignInButton = button("SignIn", social.transform, "Sign in", null);
+        var look = social.SignInButton.gameObject.AddComponent<SocialButton>();
+        look.GoogleImage = ui("GoogleIcon", social.SignInButton.transform, typeof(CanvasRenderer), typeof(Image)).GetComponent<Image>();
+        look.GameCenterImage = ui("GameCenterIcon", social.SignInButton.transform, typeof(CanvasRenderer), typeof(Image)).GetComponent<Image>();
+        social.AchievementsButton = button("Achievements", social.transform, "Achievements", null);
+        social.LeaderboardButton = button("Leaderboards", social.transform, "Leaderboards", null);
+        social.GPGSignOutButton = button("SignOut", social.transform, "Sign out", social.SignOutGPG);
+        foreach (var b in new[] { social.AchievementsButton, social.LeaderboardButton, social.GPGSignOutButton }) hidden(b.gameObject);
+
+        Lobby.AddComponent<AnalyticsScreenLog>().ScreenName = "Lobby";
     }
 
     void wire()

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Advertisements;
 using MiniJSON;
 
 public class AdViewRewarder : MonoBehaviour {
@@ -11,10 +12,14 @@ public class AdViewRewarder : MonoBehaviour {
         if (!IsAdReady) {
             reloadInterstitial();
             Debug.Log("Tried to show ad but IsAdReady is false! Reloading...");
+            return;
         }
+        IsAdReady = false;
+        Advertisement.Show(null, new ShowOptions { resultCallback = result => { adShowComplete(result != ShowResult.Failed); reloadInterstitial(); } });
     }
 
     private void Start() {
+        reloadInterstitial();
     }
 
     private void adShowComplete(bool earnedReward) {
@@ -26,6 +31,13 @@ public class AdViewRewarder : MonoBehaviour {
     }
 
     private void reloadInterstitial() {
+        StartCoroutine(waitForInterstitial());
+    }
+
+    /// <summary>Unity Ads fills its own cache; this checks again a second later whether an ad is ready.</summary>
+    private System.Collections.IEnumerator waitForInterstitial() {
+        yield return new WaitForSeconds(1f);
+        interstitialDoneLoading(Advertisement.IsReady());
     }
 
     private void interstitialDoneLoading(bool success) {

@@ -12,9 +12,9 @@ public static class Game
         return Directory.CreateTempSubdirectory("slots-test-").FullName;
     }
 
-    public static Host Start(string dataDir = null, KeyCode heldKey = KeyCode.None, int seed = 1)
+    public static Host Start(string dataDir = null, KeyCode heldKey = KeyCode.None, int seed = 1, string remoteDefsUrl = null)
     {
-        return new Host(dataDir ?? NewDataDir(), heldKey, seed);
+        return new Host(dataDir ?? NewDataDir(), heldKey, seed, remoteDefsUrl);
     }
 
     /// <summary>Passes the age gate with 25 and enters the machine of that lobby button.</summary>

@@ -15,7 +15,7 @@ public class StartTests
 
         Assert.True(File.Exists(Path.Combine(dir, "save.dat.txt")));
         Assert.Contains("Machine1", screen);
-        Assert.Contains("Machine3 [Unlocks at level 4]", screen);
+        Assert.Contains("LockedText: Unlocks at level 4", screen);
         Assert.Contains("Thumbnail1: [fruit-1]", screen);
         Assert.False(host.Find("Machine1").transform.Find("Locked").gameObject.activeSelf);
         Assert.Equal("lobby-background", host.Find("LobbyBackground").GetComponent<Image>().sprite.name);

@@ -190,6 +190,8 @@ namespace UnityEngine
         /// <summary>Runs one frame.</summary>
         public static void Frame()
         {
+            // A network answer takes real time: while one is awaited, game time keeps pace with it.
+            if (WWW.Pending > 0) System.Threading.Thread.Sleep((int)(FrameSeconds * 1000));
             Time.Advance(FrameSeconds);
             foreach (var mb in liveBehaviours())
             {
