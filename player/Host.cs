@@ -169,6 +169,9 @@ public class Host
                 sb.AppendLine(go.name + ": " + t.text.Trim().Replace("\n", " / "));
             var mr = go.GetComponent<MeshRenderer>();
             if (mr != null && mr.enabled && mr.material.mainTexture != null && mr.material.mainTexture.name != "") sb.AppendLine(go.name + ": [" + mr.material.mainTexture.name + "]");
+            var raw = go.GetComponent<RawImage>();
+            if (raw != null && raw.texture != null)
+                sb.AppendLine(go.name + ": [" + (raw.texture.name != "" ? raw.texture.name : "picture") + " " + raw.texture.width + "x" + raw.texture.height + "]");
             var tm = go.GetComponent<TextMesh>();
             if (tm != null && !string.IsNullOrEmpty(tm.text)) sb.AppendLine(go.name + ": " + tm.text);
         }

@@ -30,6 +30,10 @@ public class SlotsScene
         Soomla.Store.StoreEvents.Reset();
         UnityEngine.Advertisements.Advertisement.Reset();
         GooglePlayGames.PlayGamesPlatform.Reset();
+        foreach (var name in new[] { "sharer", "cachedDataDirectory" })
+        {
+            typeof(SlotMach).Assembly.GetType("SharingHelpers").GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+        }
         foreach (var name in new[] { "OnStart", "OnReelsSpinning", "OnReelsStopping", "OnSpinResult" })
         {
             typeof(SlotMachReelMgr).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
@@ -86,8 +90,8 @@ public class SlotsScene
         obj("Analytics", null, typeof(GoogleAnalyticsV3));
         Events = obj("EventSystem", null, typeof(EventSystem)).GetComponent<EventSystem>();
 
-        var sfx = obj("SoundEffects", null, typeof(LaglessSoundEffectPlayer)).GetComponent<LaglessSoundEffectPlayer>();
-        sfx.StreamedClipNames = new string[0];
+        var sfx = obj("SoundEffects", null, typeof(AudioCenter), typeof(LaglessSoundEffectPlayer)).GetComponent<LaglessSoundEffectPlayer>();
+        sfx.StreamedClipNames = new[] { "levelup" };
         sound("LevelUpSound", sfx.transform, "levelup");
         sound("CoinSound", sfx.transform, "coins");
 
@@ -543,6 +547,36 @@ public class SlotsScene
         foreach (var b in new[] { social.AchievementsButton, social.LeaderboardButton, social.GPGSignOutButton }) hidden(b.gameObject);
 
         Lobby.AddComponent<AnalyticsScreenLog>().ScreenName = "Lobby";
+        buildMemories(canvas);
+    }
+
+    // ---- memories of big wins: a gallery with dates, pictures and sharing ----
+    public GameObject Memories;
+
+    void buildMemories(Transform canvas)
+    {
+        Memories = ui("Memories", canvas, typeof(SlotMachMemories), typeof(NavButtonsHider), typeof(ShareAppButton));
+        var gallery = Memories.GetComponent<SlotMachMemories>();
+        gallery.ImageDisplay = ui("MemoryImage", Memories.transform, typeof(CanvasRenderer), typeof(RawImage)).GetComponent<RawImage>();
+        gallery.ImageDisplay.texture = new Texture2D(64, 36) { name = "memory-placeholder" };
+        gallery.DateDisplay = label("MemoryDate", Memories.transform);
+        gallery.ShareText = "Look at my big win!";
+        gallery.DefaultImageShareText = "Come and play slots with me!";
+        gallery.ShareUrl = "https://play.google.com/store/apps/details?id=" + TrackedBundleVersion.bundleIdentifier;
+        var nav = Memories.GetComponent<NavButtonsHider>();
+        nav.LeftButton = button("PreviousMemory", Memories.transform, "<", () => gallery.OnNextImage(-1)).gameObject;
+        nav.RightButton = button("NextMemory", Memories.transform, ">", () => gallery.OnNextImage(1)).gameObject;
+        button("ShareMemory", Memories.transform, "Share", gallery.ShareCurrentImage);
+        var shareApp = Memories.GetComponent<ShareAppButton>();
+        shareApp.MemoriesShareHandler = gallery;
+        button("ShareApp", Memories.transform, "Tell a friend", shareApp.DoShare);
+        button("CloseMemories", Memories.transform, "Close", () => Memories.SetActive(false));
+        hidden(Memories);
+        var open = button("MemoriesButton", Hud.transform, "Memories", () => { Memories.SetActive(true); gallery.OnNextImage(0); });
+        var badge = hidden(ui("NewMemories", open.transform));
+        label("NewMemoriesText", badge.transform, "NEW");
+        open.onClick.AddListener(() => badge.SetActive(false));
+        Machine.GetComponent<SlotMachVisuals>().NewMemsBlinker = badge;
     }
 
     void wire()

@@ -44,8 +44,14 @@ public class LaglessSoundEffectPlayer : MonoBehaviour {
 		initAudioCenter();
 	}
 	void initAudioCenter() {
+		if (Application.platform != RuntimePlatform.Android) return;
+		StreamedClipIds = new int[StreamedClipNames.Length];
+		for (int i = 0; i < StreamedClipNames.Length; i++) StreamedClipIds[i] = AudioCenter.loadSound(StreamedClipNames[i]);
 	}
 	private bool tryLagFreePlay(string soundClipName) {
-		return false;
+		int ix = System.Array.IndexOf(StreamedClipNames, soundClipName.Trim().ToLowerInvariant());
+		if (ix < 0 || ix >= StreamedClipIds.Length || StreamedClipIds[ix] < 0) return false;
+		AudioCenter.playSound(StreamedClipIds[ix]);
+		return true;
 	}
 }

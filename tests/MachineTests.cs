@@ -48,9 +48,11 @@ public class MachineTests
         var host = Game.EnterMachine(Game.Start(dir), 1);
         host.Run("click SpinButton");
         host.Run("wait 6");
-        var board = host.Show().Split("reels:")[1];
+        var board = Game.State.ActiveMachine.GetBoard(null);
 
         host = Game.EnterMachine(Game.Start(dir), 1);
-        Assert.Equal(board, host.Show().Split("reels:")[1]);
+        var reels = host.Scene.Mach.Reels;
+        for (int r = 0; r < reels.ReelCount; r++)
+            for (int row = 0; row < reels.SymbolCount; row++) Assert.Equal(board[r, row], reels.GetCodeAt(r, row));
     }
 }

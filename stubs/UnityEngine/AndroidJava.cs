@@ -1,6 +1,6 @@
 // Stand-in for the Android device behind Unity's AndroidJavaObject/Class/Proxy bridge. The phone is not
 // rebuilt: the few Java objects the game asks for (the activity and its data dir, intents, chooser,
-// FileProvider uri, java.io.File, Html.fromHtml, SoundPool, package manager) answer plainly, and what the
+// FileProvider uri, java.io.File, Html.fromHtml, SoundPool, package features) answer plainly, and what the
 // device was asked to do (a share, an e-mail, a sound) is recorded in AndroidDevice.Requests.
 using System;
 using System.Collections.Generic;
@@ -20,7 +20,8 @@ namespace UnityEngine
         internal static AndroidJavaObject activity;
         /// <summary>System features the device has, e.g. "android.software.leanback" on a TV.</summary>
         public static readonly HashSet<string> Features = new HashSet<string>();
-        public static void Reset() { Requests.Clear(); Features.Clear(); activity = null; }
+        internal static int nextSoundId = 1;
+        public static void Reset() { Requests.Clear(); Features.Clear(); activity = null; nextSoundId = 1; }
     }
 
     public class AndroidJavaObject : IDisposable
@@ -28,7 +29,6 @@ namespace UnityEngine
         internal readonly string className;
         internal readonly object[] ctorArgs;
         internal readonly Dictionary<string, object> fields = new Dictionary<string, object>();
-        internal readonly List<object> items = new List<object>();
         internal string text;
 
         public AndroidJavaObject(string className, params object[] args)
@@ -46,7 +46,6 @@ namespace UnityEngine
         public void Call(string method, params object[] args) { invoke(method, args); }
         public T Call<T>(string method, params object[] args) { return (T)invoke(method, args); }
 
-        static int nextSoundId = 1;
         AndroidJavaProxy listener;
 
         string describe()
@@ -65,7 +64,6 @@ namespace UnityEngine
                 case "android.content.Intent.addFlags": fields["flags"] = a[0]; return this;
                 case "android.app.Activity.startActivity": AndroidDevice.Record("startActivity " + ((AndroidJavaObject)a[0]).describe()); return null;
                 case "android.app.Activity.runOnUiThread": ((AndroidJavaRunnable)a[0])(); return null;
-                case "android.app.Activity.grantUriPermission": AndroidDevice.Record("grantUriPermission " + a[0] + " " + a[1]); return null;
                 case "android.app.Activity.getApplicationInfo":
                     var info = new AndroidJavaObject("android.content.pm.ApplicationInfo");
                     info.fields["dataDir"] = Path.Combine(Application.persistentDataPath, "device-data");
@@ -73,23 +71,13 @@ namespace UnityEngine
                     return info;
                 case "android.app.Activity.getAssets": return new AndroidJavaObject("android.content.res.AssetManager");
                 case "android.app.Activity.getPackageManager": return new AndroidJavaObject("android.content.pm.PackageManager");
-                case "android.content.pm.PackageManager.queryIntentActivities":
-                    var list = new AndroidJavaObject("java.util.List");
-                    var ri = new AndroidJavaObject("android.content.pm.ResolveInfo");
-                    var ai = new AndroidJavaObject("android.content.pm.ActivityInfo");
-                    ai.fields["packageName"] = "android.share.target";
-                    ri.fields["activityInfo"] = ai;
-                    list.items.Add(ri);
-                    return list;
                 case "android.content.pm.PackageManager.hasSystemFeature": return AndroidDevice.Features.Contains((string)a[0]);
-                case "java.util.List.size": return items.Count;
-                case "java.util.List.get": return items[(int)a[0]];
                 case "android.content.res.AssetManager.openFd":
                     return new AndroidJavaObject("android.content.res.AssetFileDescriptor") { text = (string)a[0] };
                 case "java.io.File.toString": return text;
                 case "android.media.SoundPool.setOnLoadCompleteListener": listener = (AndroidJavaProxy)a[0]; return null;
                 case "android.media.SoundPool.load":
-                    int id = nextSoundId++;
+                    int id = AndroidDevice.nextSoundId++;
                     AndroidDevice.Record("SoundPool.load " + a[0] + " -> " + id);
                     listener?.Invoke("onLoadComplete", new object[] { this, id, 0 });
                     return id;

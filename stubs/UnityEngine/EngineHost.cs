@@ -30,6 +30,8 @@ namespace UnityEngine
         /// <summary>Forgets every object, coroutine and timer: a fresh start of the program.</summary>
         public static void Reset()
         {
+            // The old scene's objects are gone, so references kept to them compare equal to null.
+            foreach (var go in objects) go.OnDestroyedByEngine();
             objects = new List<GameObject>();
             coroutines = new List<Coroutine>();
             destroyQueue = new List<KeyValuePair<Object, float>>();
