@@ -181,14 +181,15 @@ public class Host
         if (Scene.Machine.activeInHierarchy && (Scene.Mach.Reels.IsReady || Scene.Mach.Reels.IsSpinning))
         {
             var r = Scene.Mach.Reels;
-            sb.AppendLine("reels" + (r.IsSpinning ? " (spinning)" : "") + ":");
-            for (int row = 0; row < r.SymbolCount; row++)
+            sb.AppendLine("reels" + (r.IsSpinning ? " (spinning)" : "") + ", top row first:");
+            for (int row = r.SymbolCount - 1; row >= 0; row--)
             {
                 sb.Append("  ");
                 for (int i = 0; i < r.ReelCount; i++) sb.Append(r.GetCodeAt(i, row)).Append(' ');
                 sb.AppendLine();
             }
         }
+        sb.AppendLine("screen: " + Screen.orientation + ", volume " + AudioListener.volume.ToString("0.##"));
         if (AndroidDevice.Requests.Count > 0) sb.AppendLine("device: " + string.Join(" | ", AndroidDevice.Requests));
         return sb.ToString().TrimEnd();
     }

@@ -548,6 +548,119 @@ public class SlotsScene
 
         Lobby.AddComponent<AnalyticsScreenLog>().ScreenName = "Lobby";
         buildMemories(canvas);
+        buildScreens(canvas);
+    }
+
+    // ---- screens and settings: slide menu, stats, paylines, settings, app rater, decorations ----
+    public GameObject Menu, Stats, PaylinesInfo, Settings, RaterPopup, AdvertPopup;
+
+    void buildScreens(Transform canvas)
+    {
+        obj("TextureCache", null, typeof(TextureLoadHelper));
+        obj("VolumeManager", null, typeof(VolumeManager));
+        var tex = obj("PaylinePictures", null, typeof(PaylineTextureRenderer)).GetComponent<PaylineTextureRenderer>();
+        tex.OuterBorderWidth = 2; tex.InnerBorderWidth = 1; tex.CellWidth = 6; tex.CellHeight = 4;
+        tex.EnabledBorderColor = Color.white; tex.EnabledInactiveCell = Color.gray; tex.EnabledActiveCell = Color.yellow;
+        tex.DisabledBorderColor = Color.gray; tex.DisabledInactiveCell = Color.black; tex.DisabledActiveCell = Color.gray;
+
+        // The slide menu: its buttons open the screens; on a TV it closes when the selection leaves it.
+        Menu = ui("Menu", Hud.transform, typeof(MenuAnimator), typeof(SelectOnEnable));
+        ((RectTransform)Menu.transform).sizeDelta = new Vector2(300, 600);
+        var menu = Menu.GetComponent<MenuAnimator>();
+        menu.MenuAnimTime = 0.3f;
+        Stats = ui("Stats", canvas, typeof(StatsDisplay), typeof(AnalyticsScreenLog));
+        Stats.GetComponent<AnalyticsScreenLog>().ScreenName = "Stats";
+        Settings = ui("Settings", canvas, typeof(SetOrientation));
+        var items = new[]
+        {
+            button("StatsButton", Menu.transform, "Stats", () => Stats.SetActive(true)),
+            button("SettingsButton", Menu.transform, "Settings", () => Settings.SetActive(true)),
+            button("CloseMenu", Menu.transform, "Close", menu.CloseMenu),
+        };
+        menu.CloseMenuWhenDeselected = items;
+        menu.ActiveWhenMenuOpened = new[] { hidden(ui("MenuShade", Hud.transform)) };
+        Menu.GetComponent<SelectOnEnable>().ObjectToSelect = items[0];
+        hidden(Menu);
+        button("MenuButton", Hud.transform, "Menu", menu.ToggleMenu);
+
+        var stats = Stats.GetComponent<StatsDisplay>();
+        stats.TotalSpins = label("TotalSpins", Stats.transform);
+        stats.LifetimeWinnings = label("LifetimeWinnings", Stats.transform);
+        stats.LargestWin = label("LargestWin", Stats.transform);
+        button("CloseStats", Stats.transform, "Close", () => Stats.SetActive(false));
+        hidden(Stats);
+
+        var slider = ui("VolumeSlider", Settings.transform, typeof(Slider), typeof(RestoreSliderValue)).GetComponent<Slider>();
+        var volume = GameObject.Find("VolumeManager").GetComponent<VolumeManager>();
+        slider.GetComponent<RestoreSliderValue>().LinkedVolumeMgr = volume;
+        slider.onValueChanged.AddListener(volume.SetVolume);
+        var orientation = Settings.GetComponent<SetOrientation>();
+        foreach (var o in new[] { "Portrait", "Landscape", "LandscapeFlipped", "AutoRotate" })
+            button(o, Settings.transform, o, () => orientation.SetOrientationByString(o));
+        ui("Version", Settings.transform, typeof(CanvasRenderer), typeof(Text), typeof(DisplayVersionNumber));
+        button("CloseSettings", Settings.transform, "Close", () => Settings.SetActive(false));
+        hidden(Settings);
+
+        // One payline picture is the template; the screen clones one per payline of the machine.
+        PaylinesInfo = ui("Paylines", Machine.transform, typeof(PaylinesScreen));
+        var lines = PaylinesInfo.GetComponent<PaylinesScreen>();
+        lines.MachDefs = Mach.Defs;
+        lines.DisplaysPerColumn = 5; lines.ColumnSpacing = 200; lines.RowSpacing = 60;
+        var single = ui("PaylineDisplay", PaylinesInfo.transform, typeof(SinglePaylineDisplay)).GetComponent<SinglePaylineDisplay>();
+        single.DisplayUI = ui("PaylinePicture", single.transform, typeof(CanvasRenderer), typeof(RawImage)).GetComponent<RawImage>();
+        single.LineNumberLabelUI = label("PaylineNumber", single.transform);
+        single.TextColorLocked = Color.gray;
+        button("ClosePaylines", PaylinesInfo.transform, "Close", () => PaylinesInfo.SetActive(false));
+        hidden(PaylinesInfo);
+        button("PaylinesButton", Machine.transform, "Paylines", () => PaylinesInfo.SetActive(true));
+
+        // The app rater prompts after days and spins, or after an update.
+        var rater = obj("AppRater", null, typeof(AppRater)).GetComponent<AppRater>();
+        rater.SpinsBeforePrompt = 20; rater.DaysBeforePrompt = 3; rater.DaysUntilReprompt = 5;
+        RaterPopup = ui("RaterPopup", canvas, typeof(AppRaterPopup));
+        var popup = RaterPopup.GetComponent<AppRaterPopup>();
+        label("RaterQuestion", RaterPopup.transform, "Enjoying the game? Rate it!");
+        popup.Stars = new GameObject[5];
+        for (int i = 1; i <= 5; i++)
+        {
+            int stars = i;
+            popup.Stars[i - 1] = button("Star" + i, RaterPopup.transform, null, () => popup.UpdateStars(stars)).gameObject;
+        }
+        popup.TextFeedback = label("RaterFeedback", RaterPopup.transform);
+        popup.SendFeedbackButton = hidden(button("SendFeedback", RaterPopup.transform, "Send feedback", () => RaterPopup.SetActive(false)).gameObject);
+        popup.RateAppButton = hidden(button("RateApp", RaterPopup.transform, "Rate", () =>
+        {
+            Application.OpenURL("market://details?id=" + TrackedBundleVersion.bundleIdentifier);
+            RaterPopup.SetActive(false);
+        }).gameObject);
+        button("NotNow", RaterPopup.transform, "Not now", () => RaterPopup.SetActive(false));
+        rater.AppRaterPopup = hidden(RaterPopup);
+        AdvertPopup = ui("AdvertPopup", canvas);
+        label("AdvertText", AdvertPopup.transform, "Take the game with you: get it on your phone and tablet!");
+        button("CloseAdvert", AdvertPopup.transform, "OK", () => AdvertPopup.SetActive(false));
+        rater.AdvertPopup = hidden(AdvertPopup);
+
+        // Navigation for pads and TVs.
+        Lobby.AddComponent<SelectDefaultButton>().SelectIfNoSelection = LobbyScreen.MachineButtons[0];
+        Lobby.GetComponent<SelectDefaultButton>().SelectDelay = 0.5f;
+        var highlight = obj("Highlight", null, typeof(HighlightSelectedObject)).GetComponent<HighlightSelectedObject>();
+        highlight.HighlightObject = ui("HighlightFrame", canvas, typeof(CanvasRenderer), typeof(Image));
+
+        // Decorations.
+        Hud.transform.Find("XpBar").gameObject.AddComponent<SliderAnimation>();
+        var pulse = Hud.transform.Find("TimedBonus/BonusReady/ClaimBonus").gameObject.AddComponent<PulseScaleAnimation>();
+        pulse.CycleTime = 1f; pulse.DelayTime = 0.5f; pulse.ScaleMin = Vector3.one; pulse.ScaleMax = Vector3.one * 1.2f;
+        var star = ui("LobbyStar", Lobby.transform, typeof(CanvasRenderer), typeof(Image), typeof(SpriteFlipper)).GetComponent<SpriteFlipper>();
+        star.TimeBetweenFlips = 0.5f; star.FlipX = true;
+        var title = Lobby.transform.Find("LobbyTitle").gameObject.AddComponent<TextRefresh>();
+        title.RefreshDelay = 2f; title.Repeating = true;
+        var chestWin = GameObject.Find("ChestWin") ?? EngineHost.AllObjects().First(g => g.name == "ChestWin");
+        var lights = ui("ChestLights", chestWin.transform, typeof(LightsManager)).GetComponent<LightsManager>();
+        ((RectTransform)lights.transform).sizeDelta = new Vector2(400, 200);
+        lights.MinimumSpacing = 50f;
+        lights.TexOn = Resources.Load<Sprite>("ui/light-on");
+        lights.TexOff = Resources.Load<Sprite>("ui/light-off");
+        lights.CopyLight = hidden(ui("ChestLight", lights.transform, typeof(CanvasRenderer), typeof(Image)));
     }
 
     // ---- memories of big wins: a gallery with dates, pictures and sharing ----

@@ -51,6 +51,8 @@ public class HighlightSelectedObject : MonoBehaviour {
 			// With nothing selected the highlight is parked off-screen at (-100,-100), keeping its
 			// z.
 			HighlightObject.transform.position = new Vector3(-100, -100, HighlightObject.transform.position.z);
+			// Forgotten, so selecting the same object again brings the highlight back.
+			lastSelected = null;
 		}
 	}
 

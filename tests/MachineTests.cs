@@ -17,7 +17,7 @@ public class MachineTests
 
         Assert.Equal("fruit", Game.State.ActiveMachineName);
         Assert.Null(host.Find("Lobby"));
-        Assert.Contains("reels:", screen);
+        Assert.Contains("reels, top row first:", screen);
         Assert.Equal(5, host.Scene.Mach.Reels.ReelCount);
         Assert.Equal(5, host.Scene.Machine.GetComponentsInChildren<PaytableSymbolDisplay>().Length);
         Assert.Contains("BetText: 1 / 25", screen);

@@ -18,10 +18,10 @@ namespace UnityEngine
         public static event Action<string> OnRequest;
         internal static void Record(string s) { Requests.Add(s); Debug.Log("[device] " + s); OnRequest?.Invoke(s); }
         internal static AndroidJavaObject activity;
-        /// <summary>System features the device has, e.g. "android.software.leanback" on a TV.</summary>
+        /// <summary>System features the device has, e.g. "android.software.leanback" on a TV; a restart keeps them.</summary>
         public static readonly HashSet<string> Features = new HashSet<string>();
         internal static int nextSoundId = 1;
-        public static void Reset() { Requests.Clear(); Features.Clear(); activity = null; nextSoundId = 1; }
+        public static void Reset() { Requests.Clear(); activity = null; nextSoundId = 1; }
     }
 
     public class AndroidJavaObject : IDisposable
