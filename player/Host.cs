@@ -56,6 +56,7 @@ public class Host
                 case "type": return TypeText(parts[1], parts.Length > 2 ? parts[2] : "");
                 case "key": return Key(parts[1]);
                 case "call": return Call(parts[1], parts.Length > 2 ? parts[2] : "");
+                case "set": return Set(parts[1], parts.Length > 2 ? parts[2] : "");
                 case "quit": Application.Quit(); return "bye";
                 default: return "unknown command: " + parts[0];
             }
@@ -156,6 +157,26 @@ public class Host
         catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); return "error: " + ex.InnerException.Message; }
         EngineHost.Frame();
         return result == null ? "" : result.ToString();
+    }
+
+    /// <summary>What the inspector does: set a component's field or property, e.g. "set Simulation SlotAutoSim.SimTargetLevel 3";
+    /// "null" clears a reference.</summary>
+    string Set(string name, string rest)
+    {
+        var go = Find(name) ?? EngineHost.AllObjects().FirstOrDefault(g => g.name == name);
+        var words = rest.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+        var target = words[0].Split('.');
+        var comp = go == null ? null : go.GetComponents<Component>().FirstOrDefault(c => c.GetType().Name == target[0]);
+        if (comp == null) return "no component " + target[0] + " on " + name;
+        var field = comp.GetType().GetField(target[1]);
+        var prop = comp.GetType().GetProperty(target[1]);
+        var type = field != null ? field.FieldType : prop != null ? prop.PropertyType : null;
+        if (type == null) return "no field " + words[0];
+        var text = words.Length > 1 ? words[1] : "";
+        var value = text == "null" && !type.IsValueType ? null : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        if (field != null) field.SetValue(comp, value); else prop.SetValue(comp, value);
+        EngineHost.Frame();
+        return "";
     }
 
     /// <summary>The visible texts, the buttons that can be tapped, and the reels.</summary>

@@ -646,6 +646,13 @@ public class SlotsScene
         var highlight = obj("Highlight", null, typeof(HighlightSelectedObject)).GetComponent<HighlightSelectedObject>();
         highlight.HighlightObject = ui("HighlightFrame", canvas, typeof(CanvasRenderer), typeof(Image));
 
+        // The developers' simulation tools, off until turned on.
+        var sim = obj("Simulation", null, typeof(SlotSimAggregation)).GetComponent<SlotAutoSim>();
+        sim.HUD = hud; sim.Lobby = LobbyScreen; sim.Machine = Mach; sim.LineBets = lineBets; sim.ReelMgr = reels;
+        sim.SimTargetLevel = 3;
+        sim.enabled = false;
+        sim.GetComponent<SlotSimAggregation>().enabled = false;
+
         // Decorations.
         Hud.transform.Find("XpBar").gameObject.AddComponent<SliderAnimation>();
         var pulse = Hud.transform.Find("TimedBonus/BonusReady/ClaimBonus").gameObject.AddComponent<PulseScaleAnimation>();

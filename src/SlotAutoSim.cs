@@ -35,6 +35,12 @@ public class SlotAutoSim : MonoBehaviour
 	IEnumerator runSimulation()
 	{
 		yield return null;
+		IsSimulationRunning = true;
+		SpinResults = new List<SlotPlayerData>();
+		while(SaveDataMgr.Inst.PlayerState.Level < SimTargetLevel) {
+			yield return StartCoroutine(simLoop());
+		}
+		Debug.Log("Simulation results:\n" + buildCsv());
 		IsSimulationRunning = false;
 		this.enabled = false;
 	}

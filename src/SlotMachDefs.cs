@@ -444,8 +444,7 @@ public class SlotMachDefs : MonoBehaviour
             b.Append("  Code=").Append(symbols[j].Code);
             for (int i = 0; i < weights.GetLength(1); ++i)
             {
-                // This label counts from 1, while the one in the loop above starts at 3.
-                b.Append(", M=").Append(i + 1);
+                b.Append(", M=").Append(i + 3);
 
                 // Calculate variance as the expectance of (x - E[x])^2
                 float variance = avgTotalValue - vals[j, i];
