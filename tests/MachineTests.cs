@@ -35,6 +35,19 @@ public class MachineTests
     }
 
     [Fact]
+    public void AMachineThatNeedsANewerVersionIsNotEntered()
+    {
+        var host = Game.Start();
+        Game.State.IsAgeVerified = true;
+        host.Run("call Lobby LobbyScreen.ApplyMod {\"target\":\"gems\",\"data\":{\"ver\":\"1.10\"}}");
+        host.Run("click Machine2");
+        host.Run("wait 1");
+        Assert.Null(host.Find("Machine"));
+        Game.EnterMachine(host, 1);
+        Assert.Equal("fruit", Game.State.ActiveMachineName);
+    }
+
+    [Fact]
     public void BetListIsSortedWithDuplicatesDropped()
     {
         var host = Game.EnterMachine(Game.Start(), 2);
