@@ -345,7 +345,7 @@ public class SlotsScene
         game.CoinControlSource = obj("CoinControls", board);
         for (int i = 0; i < 3; i++)
         {
-            var drop = obj("Drop" + (i + 1), game.CoinControlSource.transform, typeof(BoxCollider), typeof(OnMouseUpAction));
+            var drop = obj("Drop" + (i + 1), game.CoinControlSource.transform, typeof(Collider), typeof(OnMouseUpAction));
             drop.transform.localPosition = new Vector3(-2.7f + 2.6f * i, 4.5f, 0);
             var coin = hidden(obj("Coin", drop.transform, typeof(Rigidbody2D), typeof(CircleCollider2D)));
             coin.GetComponent<CircleCollider2D>().radius = 0.3f;
@@ -561,7 +561,7 @@ public class SlotsScene
         var tex = obj("PaylinePictures", null, typeof(PaylineTextureRenderer)).GetComponent<PaylineTextureRenderer>();
         tex.OuterBorderWidth = 2; tex.InnerBorderWidth = 1; tex.CellWidth = 6; tex.CellHeight = 4;
         tex.EnabledBorderColor = Color.white; tex.EnabledInactiveCell = Color.gray; tex.EnabledActiveCell = Color.yellow;
-        tex.DisabledBorderColor = Color.gray; tex.DisabledInactiveCell = Color.black; tex.DisabledActiveCell = Color.gray;
+        tex.DisabledBorderColor = Color.gray; tex.DisabledInactiveCell = new Color(0, 0, 0); tex.DisabledActiveCell = Color.gray;
 
         // The slide menu: its buttons open the screens; on a TV it closes when the selection leaves it.
         Menu = ui("Menu", Hud.transform, typeof(MenuAnimator), typeof(SelectOnEnable));

@@ -10,12 +10,10 @@ public class BigInteger : IComparable, IComparable<BigInteger>
     const string Digits = "0123456789abcdefghijklmnopqrstuvwxyz";
 
     public static readonly BigInteger Zero = new BigInteger(0L);
-    public static readonly BigInteger One = new BigInteger(1L);
 
     BigInteger(N value) { v = value; }
     public BigInteger(long value) { v = value; }
     public BigInteger(int value) { v = value; }
-    public BigInteger(string text) : this(text, 10) { }
     /// <summary>Parses text in the given radix (2 to 36), with an optional leading minus sign.</summary>
     public BigInteger(string text, int radix)
     {
@@ -35,7 +33,6 @@ public class BigInteger : IComparable, IComparable<BigInteger>
     }
 
     public bool IsZero { get { return v.IsZero; } }
-    public int Sign { get { return v.Sign; } }
 
     public string ToString(int radix)
     {
@@ -56,9 +53,6 @@ public class BigInteger : IComparable, IComparable<BigInteger>
 
     public static long ToInt64(BigInteger b) { return (long)b.v; }
     public static int ToInt32(BigInteger b) { return (int)b.v; }
-    public long ToInt64() { return (long)v; }
-    public int ToInt32() { return (int)v; }
-    public double ToDouble() { return (double)v; }
 
     public int CompareTo(BigInteger other) { return v.CompareTo(other.v); }
     public int CompareTo(object o) { return o is BigInteger b ? CompareTo(b) : 1; }
@@ -67,19 +61,12 @@ public class BigInteger : IComparable, IComparable<BigInteger>
 
     public static implicit operator BigInteger(long x) { return new BigInteger(x); }
     public static implicit operator BigInteger(int x) { return new BigInteger((long)x); }
-    public static explicit operator long(BigInteger b) { return (long)b.v; }
-    public static explicit operator int(BigInteger b) { return (int)b.v; }
-    public static explicit operator double(BigInteger b) { return (double)b.v; }
-    public static explicit operator float(BigInteger b) { return (float)b.v; }
 
     public static BigInteger operator +(BigInteger a, BigInteger b) { return new BigInteger(a.v + b.v); }
     public static BigInteger operator -(BigInteger a, BigInteger b) { return new BigInteger(a.v - b.v); }
     public static BigInteger operator -(BigInteger a) { return new BigInteger(-a.v); }
     public static BigInteger operator *(BigInteger a, BigInteger b) { return new BigInteger(a.v * b.v); }
     public static BigInteger operator /(BigInteger a, BigInteger b) { return new BigInteger(a.v / b.v); }
-    public static BigInteger operator %(BigInteger a, BigInteger b) { return new BigInteger(a.v % b.v); }
-    public static BigInteger operator ++(BigInteger a) { return new BigInteger(a.v + 1); }
-    public static BigInteger operator --(BigInteger a) { return new BigInteger(a.v - 1); }
 
     /// <summary>Null-safe: two nulls are equal, a null and a value are not.</summary>
     public static bool operator ==(BigInteger a, BigInteger b)

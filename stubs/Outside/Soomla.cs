@@ -6,14 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-namespace Soomla
-{
-    public static class SoomlaUtils
-    {
-        public static void LogDebug(string tag, string message) { Debug.Log(tag + " " + message); }
-    }
-}
-
 namespace Soomla.Store
 {
     public interface IStoreAssets
@@ -37,11 +29,7 @@ namespace Soomla.Store
         public VirtualCurrency(string name, string description, string itemId) : base(name, description, itemId) { }
     }
 
-    public class VirtualCategory
-    {
-        public string Name;
-        public List<string> GoodItemIds = new List<string>();
-    }
+    public class VirtualCategory { }
 
     public class MarketItem
     {

@@ -12,19 +12,13 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; }
-        public float time { get; set; }
         /// <summary>How many times this source was played (what the speaker would have sounded).</summary>
         public int PlayCount;
         bool playing;
         float startedAt;
         public bool isPlaying { get { return playing && (loop || clip == null || Time.time - startedAt < clip.length); } }
         public void Play() { playing = true; startedAt = Time.time; PlayCount++; Debug.Log("[sound] " + name + (clip != null ? " plays " + clip.name : "")); }
-        public void PlayOneShot(AudioClip c) { PlayCount++; Debug.Log("[sound] " + name + " one-shot " + (c == null ? "" : c.name)); }
-        public void PlayOneShot(AudioClip c, float volumeScale) { PlayOneShot(c); }
         public void Stop() { playing = false; }
-        public void Pause() { playing = false; }
     }
 
     public class AudioListener : Behaviour

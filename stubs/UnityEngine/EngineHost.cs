@@ -376,7 +376,6 @@ namespace UnityEngine
         {
             var dst = new GameObject(src.name, src.transform is RectTransform, null);
             dst.activeSelfFlag = src.activeSelfFlag;
-            dst.tag = src.tag; dst.layer = src.layer;
             map[src] = dst;
             map[src.transform] = dst.transform;
             foreach (var c in src.components.Skip(1))
@@ -465,6 +464,4 @@ namespace UnityEngine
         internal float until;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 }

@@ -98,17 +98,14 @@ namespace UnityEngine
         public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
         public float rotation { get { return transform.rotation.eulerAngles.z; } set { transform.rotation = Quaternion.Euler(0, 0, value); } }
         public bool IsSleeping() { return sleeping; }
-        public bool IsAwake() { return !sleeping; }
         public void Sleep() { sleeping = true; vel = Vector2.zero; angVel = 0; }
         public void WakeUp() { sleeping = false; sleepTimer = 0; }
-        public void MovePosition(Vector2 p) { position = p; }
         public void AddForce(Vector2 f) { AddForce(f, ForceMode2D.Force); }
         public void AddForce(Vector2 f, ForceMode2D mode)
         {
             vel += mode == ForceMode2D.Impulse ? f / mass : f * (Time.fixedDeltaTime / mass);
             WakeUp();
         }
-        public void AddTorque(float t) { angVel += t / mass; WakeUp(); }
 
         internal void integrate(float dt)
         {
@@ -217,7 +214,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
     }
-    public class BoxCollider : Collider { }
 
     public class Collision
     {

@@ -26,9 +26,6 @@ namespace UnityEngine
         public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception ex) { write("Exception: ", ex, LogType.Exception); }
         public static void LogException(Exception ex, Object context) { LogException(ex); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void Assert(bool condition) { if (!condition) write("Assertion failed", "", LogType.Assert); }
-        public static void Assert(bool condition, object message) { if (!condition) write("Assertion failed: ", message, LogType.Assert); }
     }
 
     public static class Time
@@ -42,9 +39,7 @@ namespace UnityEngine
         public static float unscaledTime { get { return unscaled; } }
         public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : lastDelta * timeScale; } }
         public static float unscaledDeltaTime { get { return lastDelta; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static float realtimeSinceStartup { get { return unscaled; } }
-        public static float timeSinceLevelLoad { get { return scaledTime; } }
         internal static void Advance(float dt)
         {
             lastDelta = dt;
@@ -72,7 +67,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode k) { return held.Contains(k); }
         public static bool GetKeyDown(KeyCode k) { return downNow.Contains(k); }
         public static bool GetKeyUp(KeyCode k) { return upNow.Contains(k); }
-        public static Vector3 mousePosition { get; set; }
         internal static void EndFrame() { downNow.Clear(); upNow.Clear(); }
         internal static void Reset() { held.Clear(); downNow.Clear(); upNow.Clear(); }
     }
@@ -94,9 +88,6 @@ namespace UnityEngine
         /// <summary>Host settings: the data folder and the platform the game believes it runs on.</summary>
         public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "slots-data");
         public static RuntimePlatform platform = RuntimePlatform.Android;
-        public static string version = "1.0";
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
         public static void Quit() { EngineHost.QuitRequested = true; }
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); OpenedUrls.Add(url); }
         public static readonly List<string> OpenedUrls = new List<string>();
