@@ -1,4 +1,4 @@
-// The start of the game: dotnet run --project player [--data DIR] [--hold-key Z] [--seed N] [--defs-url URL]
+// The start of the game: dotnet run --project player [--data DIR] [--hold-key Z] [--seed N] [--defs-url URL] [--tv]
 // Reads commands one a line (see README); Debug.Log goes to stderr, command output to stdout.
 using System;
 using System.IO;
@@ -12,8 +12,16 @@ public static class Program
         KeyCode held = KeyCode.None;
         int seed = Environment.TickCount;
         string defsUrl = null;
-        for (int i = 0; i + 1 < args.Length; i += 2)
+        for (int i = 0; i < args.Length; i += 2)
         {
+            if (args[i] == "--tv")
+            {
+                // The device reports the TV (leanback) feature, as an Android TV does.
+                AndroidDevice.Features.Add("android.software.leanback");
+                i--;
+                continue;
+            }
+            if (i + 1 >= args.Length) { Console.Error.WriteLine("missing value for " + args[i]); return 2; }
             switch (args[i])
             {
                 case "--data": data = args[i + 1]; break;
