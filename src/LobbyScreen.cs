@@ -439,6 +439,7 @@ public class LobbyScreen : MonoBehaviour
     // attach to a button.
     private void attachButtonEvent(int i)
     {
+        MachineButtons[i].onClick.RemoveAllListeners();
         MachineButtons[i].onClick.AddListener(() => onClickButton(i));
     }
 
@@ -653,8 +654,8 @@ public class LobbyScreen : MonoBehaviour
             // want to take local stuff + use server new stuff; but not other way around.
             Utils.MergeDictionary(newDefs, localData);
         }
-        // Called again even if the lobby already loaded, which rebuilds machine arrays and adds
-        // another click listener to each button.
+        // Called again even if the lobby already loaded, which rebuilds machine arrays and replaces
+        // each button's click listener.
         onJsonDataLoaded(localData);
     }
 

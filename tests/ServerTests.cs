@@ -95,6 +95,26 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
+    public void DefsThatArriveOnARetryLeaveOneTapEnteringTheMachineOnce()
+    {
+        int port = server.Port;
+        server.Dispose();
+        var selected = new List<string>();
+        Application.logMessageReceived += (c, st, t) => { if (c.StartsWith("OnSelectMachine")) selected.Add(c); };
+        var host = Game.Start(null, KeyCode.None, 1, "http://127.0.0.1:" + port + "/defs");
+        Game.State.IsAgeVerified = true;
+        using (new GameServer(port, new Dictionary<string, KeyValuePair<uint, string>>(), "{\"ads\":{\"min-time\":60,\"min-spins\":5}}"))
+        {
+            host.Run("wait 5");
+            Assert.Equal(5L, host.Scene.LobbyScreen.AdSettings["min-spins"]);
+            host.Run("click Machine1");
+            host.Run("wait 1");
+        }
+        Assert.Single(selected);
+        Assert.Equal("fruit", Game.State.ActiveMachineName);
+    }
+
+    [Fact]
     public void WithTheServerDownTheBuiltInDefsAreUsedAndTheFetchIsRetried()
     {
         server.Dispose();
