@@ -61,16 +61,44 @@ public class Host
                 default: return "unknown command: " + parts[0];
             }
         }
-        catch (Exception ex) when (ex is FormatException || ex is IndexOutOfRangeException || ex is ArgumentException)
+        catch (Exception ex) when (ex is FormatException || ex is IndexOutOfRangeException || ex is ArgumentException
+            || ex is InvalidCastException || ex is OverflowException)
         {
             return "bad command: " + line + " (" + ex.Message + ")";
         }
     }
 
-    string Click(string name)
+    /// <summary>As Unity's raycast, a tap goes to the topmost target: an active Image stretched over its parent and
+    /// drawn after the object (a dialog over a panel) takes it. Returns that cover, or null.</summary>
+    static GameObject coverOf(GameObject go)
+    {
+        for (var t = go.transform; t.parent != null; t = t.parent)
+        {
+            for (int i = t.GetSiblingIndex() + 1; i < t.parent.childCount; i++)
+            {
+                var c = t.parent.GetChild(i).gameObject;
+                var rt = c.transform as RectTransform;
+                var img = c.GetComponent<Image>();
+                if (c.activeInHierarchy && img != null && img.enabled && rt != null && rt.anchorMin == Vector2.zero && rt.anchorMax == Vector2.one) return c;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>The active object of that name that a tap reaches, or why none does.</summary>
+    GameObject tapTarget(string name, out string why)
     {
         var go = Find(name);
-        if (go == null) return "no active object named " + name;
+        var cover = go == null ? null : coverOf(go);
+        why = go == null ? "no active object named " + name : cover != null ? name + " is covered by " + cover.name : null;
+        return why == null ? go : null;
+    }
+
+    string Click(string name)
+    {
+        string why;
+        var go = tapTarget(name, out why);
+        if (go == null) return why;
         var sel = go.GetComponent<Selectable>();
         if (sel != null && Scene.Events != null) Scene.Events.SetSelectedGameObject(go);
         pointer(go, true);
@@ -85,8 +113,9 @@ public class Host
 
     string Hold(string name, float seconds)
     {
-        var go = Find(name);
-        if (go == null) return "no active object named " + name;
+        string why;
+        var go = tapTarget(name, out why);
+        if (go == null) return why;
         pointer(go, true);
         EngineHost.Run(seconds);
         pointer(go, false);
@@ -114,9 +143,12 @@ public class Host
 
     string TypeText(string name, string text)
     {
-        var go = Find(name);
+        string why;
+        var go = tapTarget(name, out why);
         var field = go == null ? null : go.GetComponent<InputField>();
-        if (field == null) return "no input field named " + name;
+        if (field == null) return why ?? "no input field named " + name;
+        // As in Unity, a disabled or non-interactable field takes no typing.
+        if (!field.isActiveAndEnabled || !field.interactable) return name + " can't be typed into";
         field.text = text;
         EngineHost.Frame();
         return "";
@@ -150,7 +182,7 @@ public class Host
         for (int i = 0; i < args.Length; i++)
         {
             values[i] = ps[i].ParameterType == typeof(Dictionary<string, object>) ? MiniJSON.Json.Deserialize(args[i])
-                : Convert.ChangeType(args[i], ps[i].ParameterType, CultureInfo.InvariantCulture);
+                : parse(args[i], ps[i].ParameterType);
         }
         object result;
         try { result = method.Invoke(comp, values); }
@@ -173,10 +205,16 @@ public class Host
         var type = field != null ? field.FieldType : prop != null ? prop.PropertyType : null;
         if (type == null) return "no field " + words[0];
         var text = words.Length > 1 ? words[1] : "";
-        var value = text == "null" && !type.IsValueType ? null : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        var value = text == "null" && !type.IsValueType ? null : parse(text, type);
         if (field != null) field.SetValue(comp, value); else prop.SetValue(comp, value);
         EngineHost.Frame();
         return "";
+    }
+
+    /// <summary>A typed value for a parameter or field: enums by name, other values as Convert reads them.</summary>
+    static object parse(string text, Type type)
+    {
+        return type.IsEnum ? Enum.Parse(type, text, true) : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 
     /// <summary>The visible texts, the buttons that can be tapped, and the reels.</summary>
@@ -196,8 +234,8 @@ public class Host
             var tm = go.GetComponent<TextMesh>();
             if (tm != null && !string.IsNullOrEmpty(tm.text)) sb.AppendLine(go.name + ": " + tm.text);
         }
-        var buttons = EngineHost.AllObjects().Where(g => g.activeInHierarchy && g.GetComponent<Selectable>() != null && g.GetComponent<Selectable>().interactable)
-            .Select(g => g.name);
+        var buttons = EngineHost.AllObjects().Where(g => g.activeInHierarchy && g.GetComponent<Selectable>() != null && g.GetComponent<Selectable>().interactable
+            && coverOf(g) == null).Select(g => g.name);
         sb.AppendLine("buttons: " + string.Join(", ", buttons));
         if (Scene.Machine.activeInHierarchy && (Scene.Mach.Reels.IsReady || Scene.Mach.Reels.IsSpinning))
         {

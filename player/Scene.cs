@@ -471,7 +471,10 @@ public class SlotsScene
         age.IncorrectInputDialog = hidden(ui("IncorrectInput", AgeVerify.transform));
         label("IncorrectInputText", age.IncorrectInputDialog.transform, "Please enter your age again.");
         button("IncorrectInputOk", age.IncorrectInputDialog.transform, "OK", () => age.IncorrectInputDialog.SetActive(false));
-        age.EntryBlockedDialog = hidden(ui("EntryBlocked", AgeVerify.transform));
+        // A dialog: its shade is stretched over the age gate and drawn last, so it takes the taps meant for the keypad.
+        age.EntryBlockedDialog = hidden(ui("EntryBlocked", AgeVerify.transform, typeof(CanvasRenderer), typeof(Image)));
+        ((RectTransform)age.EntryBlockedDialog.transform).anchorMin = Vector2.zero;
+        ((RectTransform)age.EntryBlockedDialog.transform).anchorMax = Vector2.one;
         label("EntryBlockedText", age.EntryBlockedDialog.transform, "Entry is locked. Try again later.");
         LobbyScreen.AgeVerifierScreen = age;
         timedBonus.AgeVerifier = age;

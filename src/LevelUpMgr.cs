@@ -102,23 +102,27 @@ public class LevelUpMgr : MonoBehaviour
 	void Update()
 	{
         SlotPlayerData playerData = SaveDataMgr.Inst == null ? null : SaveDataMgr.Inst.PlayerState;
+        int prevLevel = this.lastLevel;
         // Waits until the reels stop so the popup never opens during a spin. Both checks must
-        // report a change: XP changed and the level computed from it changed.
+        // report a change: XP changed and the level computed from it changed. A drop in level
+        // (the player data reset) is not a level up.
         if (playerData != null
 			// for now assuming machine is in idle state when setActive(false) called to show popup - later we should have a more specific state
 			&& !this.Machine.Reels.IsSpinning
 			&& Utils.CheckDelta<BigInteger>(playerData.XpEarned, ref this.lastXp)
-			&& Utils.CheckDelta<int>(SlotPlayerData.GetLevelFor(playerData.XpEarned), ref this.lastLevel))
+			&& Utils.CheckDelta<int>(SlotPlayerData.GetLevelFor(playerData.XpEarned), ref this.lastLevel)
+			&& this.lastLevel > prevLevel)
 		{
 			Debug.Log("Level up! lv=" + lastLevel);
-			showLvUp();
+			// Every level risen gives its prize; the popup shows the last.
+			for (int lv = prevLevel + 1; lv <= lastLevel; lv++)
+				showLvUp(lv);
 		}
 	}
 
-	private void showLvUp()
+	private void showLvUp(int lv)
 	{
         SlotPlayerData playerData = SaveDataMgr.Inst.PlayerState;
-		int lv = playerData.Level;
 
 		int chips = 0;
 		string name;

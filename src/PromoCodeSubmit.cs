@@ -35,6 +35,8 @@ public class PromoCodeSubmit : MonoBehaviour {
         if (SubmitButton != null) {
             SubmitButton.SetActive(true);
         }
+        // The input field, disabled after an answer, comes back with the button.
+        GetComponentInChildren<InputField>(true).enabled = true;
     }
 
     public void SubmitCode(Text textField) {

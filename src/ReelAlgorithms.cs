@@ -250,6 +250,7 @@ public class ReelAlgorithms {
 				int reelX = (int) unmodifiedCells[randomCell].x;
 				int reelPositionY = (int) unmodifiedCells[randomCell].y;
 				Machine.Reels.doSymbolSwap(reels[reelX], reelPositionY, '*');
+				bonusScatterCells.Add(randomCell);
 			}
 		}
 	}

@@ -34,6 +34,8 @@ public class SlotMachHud : MonoBehaviour
         } 
         else
         {
+            // Looked up while the machine still shows, since FindObjectOfType skips inactive objects.
+            WheelEarnAnimation game = FindObjectOfType<WheelEarnAnimation>();
             Lobby.gameObject.SetActive(true);
             Machine.gameObject.SetActive(false);
 
@@ -44,16 +46,13 @@ public class SlotMachHud : MonoBehaviour
 
             PaylineRenderer.ClearLines();
 
-            WheelEarnAnimation game = FindObjectOfType<WheelEarnAnimation>();
             if (game != null && game.ActivateOnComplete != null)
             {
                 game.ActivateOnComplete.SetActive(false);
             }
             else
             {
-                // This also runs when a game exists but its ActivateOnComplete is null, and then
-                // the message itself dereferences that null.
-                Debug.LogError("No minigame? activator=" + game + ", game=" + (game == null ? "nul" : 
+                Debug.LogError("No minigame? activator=" + game + ", game=" + (game == null || game.ActivateOnComplete == null ? "nul" : 
                     game.ActivateOnComplete.name));
             }
         }

@@ -12,7 +12,7 @@ public class SlotMachPaylineRenderer : MonoBehaviour
 
     internal readonly List<Payline> WinningPaylines = new List<Payline>();
     private List<LineRenderer> linepool = new List<LineRenderer>();
-    private int linesRendering = 0;
+    private Payline[] linesRendering = new Payline[0];
     private LineRenderer sourceLine;
     internal bool HideParticles { get; set; }
 
@@ -94,9 +94,8 @@ public class SlotMachPaylineRenderer : MonoBehaviour
             {
                 continue;
             }
-            var vPrev = (Vector3)posTmp[i - 1];
-            // Puts the particle at the segment's midpoint, slightly toward the camera. vPrev has
-            // no offset added, so the midpoint is shifted by half the offset.
+            var vPrev = (Vector3)posTmp[i - 1] + (Vector3)offset;
+            // Puts the particle at the segment's midpoint, slightly toward the camera.
             parts[i-1].transform.position = 0.5f * (v + vPrev) + new Vector3 (0, 0, -0.01f);
             var v2 = new Vector2(v.x-vPrev.x, v.y-vPrev.y);
             var angle = Mathf.Atan2(v2.y, v2.x);
@@ -149,17 +148,16 @@ public class SlotMachPaylineRenderer : MonoBehaviour
             linepool.Clear();
             return;
         }
-        // Redraws only when the count changes; swapping lines for the same number of lines will
-        // not trigger a redraw.
-        if (linesRendering == WinningPaylines.Count)
+        // Redraws only when the lines change.
+        if (linesRendering.SequenceEqual(WinningPaylines))
         {
             return;
         }
 
         hideLines();
 
-        linesRendering = WinningPaylines.Count;
-        for (int i = 0; i < linesRendering; i++)
+        linesRendering = WinningPaylines.ToArray();
+        for (int i = 0; i < linesRendering.Length; i++)
         {
             const float SpaceBetween = 95.0f;
             // Spreads lines on a spiral whose radius grows with angle, so overlapping paylines

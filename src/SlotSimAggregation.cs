@@ -44,7 +44,10 @@ public class SlotSimAggregation : MonoBehaviour
 		// result collection
 		if(sim.SpinResults.Count > 0) {
 			for(var i = 0; i < sim.SpinResults.Count; i++) {
-				// Levels are 1-based; a spin result above SimTargetLevel would index out of range.
+				// Levels are 1-based; a spin that jumped past SimTargetLevel has no row and is skipped.
+				if(sim.SpinResults[i].Level > perLevelStats.Length) {
+					continue;
+				}
 				perLevelStats[sim.SpinResults[i].Level - 1].AddData(sim.SpinResults[i].Balance);
 			}
 			sim.SpinResults.Clear();
@@ -91,9 +94,8 @@ public class SlotSimAggregation : MonoBehaviour
 		{
 			Level = level;
 			MaxBalance = 0;
-			// Min starts at a fixed cap, so a level whose balances all exceed it reports
-			// 100000000.
-			MinBalance = 100000000;
+			// Min is taken from the first balance added.
+			MinBalance = 0;
 			BalanceSum = 0;
 			SumCount = 0;
 		}
@@ -113,7 +115,7 @@ public class SlotSimAggregation : MonoBehaviour
 			if(balance > MaxBalance) {
 				MaxBalance = balance;
 			}
-			if(balance < MinBalance) {
+			if(SumCount == 0 || balance < MinBalance) {
 				MinBalance = balance;
 			}
 			BalanceSum += balance;

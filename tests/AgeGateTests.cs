@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 /// <summary>J2: the age gate before entering a machine.</summary>
@@ -46,6 +47,9 @@ public class AgeGateTests
         host = Game.Start(dir);
         host.Run("click Machine1");
         Assert.NotNull(host.Find("EntryBlocked"));
+        // The dialog covers the keypad: an adult age typed now does not reach it.
+        foreach (var key in new[] { "Key2", "Key5", "Confirm" }) Assert.Contains("covered by EntryBlocked", host.Run("click " + key));
+        Assert.DoesNotContain("Key", host.Show().Split('\n').First(l => l.StartsWith("buttons:")));
         Assert.False(Game.State.IsAgeVerified);
     }
 }

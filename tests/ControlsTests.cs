@@ -82,8 +82,10 @@ public class ControlsTests
         Assert.False(host.Scene.Mach.Reels.IsSpinning);
 
         host.Run("wait 5");
+        host.Scene.Wheel.SetActive(true);
         host.Run("key Escape");
         Assert.Null(host.Find("Machine"));
+        Assert.False(host.Scene.Wheel.activeSelf);
         Assert.NotNull(host.Find("Lobby"));
         Assert.Equal("", Game.State.ActiveMachineName);
 

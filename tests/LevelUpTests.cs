@@ -15,14 +15,20 @@ public class LevelUpTests
     }
 
     [Fact]
-    public void LevelUpShowsTheLevelAndPrizeAddsChipsAndAppliesAMachineMod()
+    public void ASpinThatCrossesTwoLevelsGivesBothPrizesAndModsAndShowsTheLast()
     {
-        var host = spinToLevel(Game.EnterMachine(Game.Start(), 1), 2);
+        var host = Game.EnterMachine(Game.Start(), 1);
+        Game.State.Balance = 250;
+        host.Run("click MaxBet");
+        host.Run("click SpinButton");
+        host.Run("wait 6");
         var screen = host.Show();
-        Assert.Contains("LevelUpLevel: 2", screen);
-        Assert.Contains("LevelUpPrize: Bigger bets", screen);
-        Assert.Equal(49 + Game.State.TotalWinnings, Game.State.Balance);
-        Assert.True(Game.State.TotalWinnings >= 200);
+        Assert.Contains("LevelUpLevel: 3", screen);
+        Assert.Contains("LevelUpPrize: Golden lobby", screen);
+        // Level 2's 200 chips and bet mod, and level 3's 300 chips.
+        var won = long.Parse("0" + host.Find("WinningsText").GetComponent<Text>().text.Replace(",", ""));
+        Assert.Equal(won + 500, Game.State.TotalWinnings);
+        Assert.Equal(25 + Game.State.TotalWinnings, Game.State.Balance);
         Assert.Equal(50, host.Scene.Mach.Defs.BetAmounts[5]);
         host.Run("click SpinButton");
         host.Run("wait 1");
