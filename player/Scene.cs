@@ -341,12 +341,14 @@ public class SlotsScene
         bumper.GetComponent<PachinkoTrigger>().RepulsionForce = 4f;
         bumper.GetComponent<PachinkoTrigger>().ActivateWhileTriggered = hidden(obj("BumperLit", bumper.transform));
 
-        // Coin controls: one drop button a lane, each dropping its own coin; cloned on every game.
+        // Coin controls: one drop button a lane over each gap of the top pegs, each dropping its own coin; cloned on
+        // every game. "Drop coins" drops three of the four lanes at random.
         game.CoinControlSource = obj("CoinControls", board);
-        for (int i = 0; i < 3; i++)
+        var lanes = new[] { -3.3f, -1.5f, 0.5f, 2.9f };
+        for (int i = 0; i < lanes.Length; i++)
         {
             var drop = obj("Drop" + (i + 1), game.CoinControlSource.transform, typeof(Collider), typeof(OnMouseUpAction));
-            drop.transform.localPosition = new Vector3(-2.7f + 2.6f * i, 4.5f, 0);
+            drop.transform.localPosition = new Vector3(lanes[i], 4.5f, 0);
             var coin = hidden(obj("Coin", drop.transform, typeof(Rigidbody2D), typeof(CircleCollider2D)));
             coin.GetComponent<CircleCollider2D>().radius = 0.3f;
             drop.GetComponent<OnMouseUpAction>().ActivateOnTrigger = new[] { coin };

@@ -53,8 +53,8 @@ public class BonusWheel : MonoBehaviour
 			// angles between -22.5 and 22.5 fall in one slice.
 			float fudgedAngle = (LocalizedAngle + diffAngle/2 - OffsetAngle + 360) % 360;
 			// Reversed because the slices are laid out counter-clockwise while the angle grows the
-			// other way; the final modulo folds 1.0 back to index 0.
-			int retVal = (int) ((1 - fudgedAngle / 360f) * BaseSliceValues.Length) % BaseSliceValues.Length;
+			// other way, and rounded up; the final modulo folds 1.0 back to index 0.
+			int retVal = Mathf.CeilToInt((1 - fudgedAngle / 360f) * BaseSliceValues.Length) % BaseSliceValues.Length;
 			return retVal;
 		}
 	}
@@ -99,6 +99,8 @@ public class BonusWheel : MonoBehaviour
 			for (int i=0; i < HideOnSpin.Length; ++i) {
 				HideOnSpin[i].gameObject.SetActive(true);
 			}
+			// The prizes shown on opening are those of the current bet.
+			init(LobbyScreen.Inst==null || LobbyScreen.Inst.Machine==null ? 1 : (int) LobbyScreen.Inst.Machine.BetAmount);
 		}
 	}
 	

@@ -64,8 +64,7 @@ public class LightsManager : MonoBehaviour
 
 	public void RecalculateLayout() {
 		for(int i = 0; i < lights.Length; i++) {
-			// Only the Image components are destroyed, not their GameObjects.
-			Destroy(lights[i]);
+			Destroy(lights[i].gameObject);
 		}
 		initLights();
 	}

@@ -43,10 +43,10 @@ public class PaylineTextureRenderer : MonoBehaviour
     public Color DisabledBorderColor, DisabledInactiveCell, DisabledActiveCell;
 
     /// <summary>
-    /// Generated textures, keyed by the reference of the cell index array.
+    /// Generated textures, keyed by the line's cells, e.g. "1,1,1,1,1".
     /// </summary>
-    private readonly Dictionary<int[], Texture2D> cachedLinesEnabled = new Dictionary<int[], Texture2D>();
-    private readonly Dictionary<int[], Texture2D> cachedLinesDisabled = new Dictionary<int[], Texture2D>();
+    private readonly Dictionary<string, Texture2D> cachedLinesEnabled = new Dictionary<string, Texture2D>();
+    private readonly Dictionary<string, Texture2D> cachedLinesDisabled = new Dictionary<string, Texture2D>();
 
 
     public Texture2D GetImage(int rows, int[] cellIndices, bool enabledPayline)
@@ -54,8 +54,9 @@ public class PaylineTextureRenderer : MonoBehaviour
         Texture2D img;
 
         var cache = enabledPayline ? cachedLinesEnabled : cachedLinesDisabled;
+        var key = string.Join(",", cellIndices);
 
-        if (!cache.TryGetValue(cellIndices, out img))
+        if (!cache.TryGetValue(key, out img))
         {
             var borderClr = enabledPayline ? EnabledBorderColor : DisabledBorderColor;
             var activeClr = enabledPayline ? EnabledActiveCell : DisabledActiveCell;
@@ -63,13 +64,13 @@ public class PaylineTextureRenderer : MonoBehaviour
 
             try
             {
-                cache[cellIndices] = img = genImage(cellIndices, borderClr, activeClr, inactiveClr, cellIndices.Length, rows);
+                cache[key] = img = genImage(cellIndices, borderClr, activeClr, inactiveClr, cellIndices.Length, rows);
             }
             catch
             {
-                // Bad input caches null, so later calls with the same array return null without
+                // Bad input caches null, so later calls with the same cells return null without
                 // retrying.
-                cache[cellIndices] = img = null;
+                cache[key] = img = null;
             }
         }
 

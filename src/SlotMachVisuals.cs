@@ -215,7 +215,7 @@ public class SlotMachVisuals : MonoBehaviour
             // From here, isScreenshot means a memory was newly recorded and needs a capture later;
             // isShotNow keeps the replay flag.
             isScreenshot = SaveDataMgr.Inst.AddPossibleMemory(pd);
-            if (NewMemsBlinker)
+            if (isScreenshot && NewMemsBlinker)
             {
                 NewMemsBlinker.SetActive(true);
             }

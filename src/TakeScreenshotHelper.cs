@@ -21,7 +21,7 @@ public class TakeScreenshotHelper : MonoBehaviour
   public Canvas[] CamSwapCanvases;
   RenderTexture RT;
   /// <summary>
-  /// Keyed by state update ticks and shared by all instances; entries are never removed here.
+  /// Keyed by state update ticks and shared by all instances; DeleteScreenshot removes an entry.
   /// </summary>
   public static readonly Dictionary<long, Texture2D> CachedScreenshots = new Dictionary<long, Texture2D>();
 
@@ -126,6 +126,7 @@ public class TakeScreenshotHelper : MonoBehaviour
 
   internal void DeleteScreenshot(long stateTimestamp)
   {
+    CachedScreenshots.Remove(stateTimestamp);
     var filename = GetFilenameFor(stateTimestamp);
     if (File.Exists(filename))
     {

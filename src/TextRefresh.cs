@@ -32,6 +32,7 @@ public class TextRefresh : MonoBehaviour
             yield return null;
 
             txt.text = cachedText;
+            cachedText = null;
 
             yield return null;
 
@@ -40,5 +41,13 @@ public class TextRefresh : MonoBehaviour
         }
         // Disabling lets OnEnable start a new loop when the component is enabled again.
         enabled = false;
+    }
+
+    void OnDisable()
+    {
+        // Hidden in the blank frame, the loop stops there: the original string is put back.
+        if (cachedText != null)
+            GetComponent<Text>().text = cachedText;
+        cachedText = null;
     }
 }

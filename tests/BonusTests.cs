@@ -28,9 +28,14 @@ public class BonusTests
     public void TappingTheWheelSpinsItUntilItStopsThenPaysTheSliceTimesTheBet()
     {
         var host = Game.EnterMachine(Game.Start(), 1);
+        host.Scene.Wheel.SetActive(true);
+        host.Run("wait 0.5");
+        host.Scene.Wheel.SetActive(false);
         host.Run("click BetUp");
         host.Scene.Wheel.SetActive(true);
         host.Run("wait 0.5");
+        // Opened again after the bet changed, it shows the prizes of the bet now.
+        Assert.Contains("SliceValue: 2,000", host.Show());
         var wheel = host.Scene.Wheel.GetComponent<BonusWheel>();
         var balance = Game.State.Balance;
         host.Run("click BonusWheel");
@@ -55,8 +60,9 @@ public class BonusTests
         host.Run("wait 0.1");
         var wheel = host.Scene.Wheel.GetComponent<BonusWheel>();
         var rb = wheel.RotatingWheel;
-        // Each slice spans 45 degrees; the slice under the pointer steps down as the wheel turns.
-        foreach (var (angle, index) in new[] { (0f, 7), (22f, 7), (23f, 6), (180f, 3), (315f, 0), (340f, 7) })
+        // Each slice spans 45 degrees, centred on it: -22.5..22.5 is slice 0, and the slice under the pointer
+        // steps down as the wheel turns.
+        foreach (var (angle, index) in new[] { (0f, 0), (22f, 0), (23f, 7), (180f, 4), (315f, 1), (340f, 0) })
         {
             rb.rotation = angle;
             Assert.Equal(index, wheel.SelectedIndex);
@@ -106,6 +112,10 @@ public class BonusTests
         Game.State.LastBonusTimeTicks = DateTime.UtcNow.AddHours(-3).Ticks;
         host.Run("wait 0.1");
         Assert.Contains("ClaimBonus", host.Show());
-        Assert.Equal(BlinkState.Idle, host.Find("BonusGlow").GetComponent<BlinkRenderer>().State);
+        // The ready glow blinks: hidden half of each second, shown the other half.
+        var glow = host.Find("BonusGlow").GetComponent<CanvasRenderer>();
+        var alphas = Enumerable.Range(0, 8).Select(i => { host.Run("wait 0.25"); return glow.GetAlpha(); }).ToList();
+        Assert.Contains(0f, alphas);
+        Assert.Contains(1f, alphas);
     }
 }
