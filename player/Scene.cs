@@ -558,6 +558,8 @@ public class SlotsScene
 
     // ---- screens and settings: slide menu, stats, paylines, settings, app rater, decorations ----
     public GameObject Menu, Stats, PaylinesInfo, Settings, RaterPopup, AdvertPopup;
+    /// <summary>Where the rater's "Send feedback" button e-mails, as set in the scene.</summary>
+    public const string FeedbackAddress = "feedback@slots.example";
 
     void buildScreens(Transform canvas)
     {
@@ -632,7 +634,11 @@ public class SlotsScene
             popup.Stars[i - 1] = button("Star" + i, RaterPopup.transform, null, () => popup.UpdateStars(stars)).gameObject;
         }
         popup.TextFeedback = label("RaterFeedback", RaterPopup.transform);
-        popup.SendFeedbackButton = hidden(button("SendFeedback", RaterPopup.transform, "Send feedback", () => RaterPopup.SetActive(false)).gameObject);
+        popup.SendFeedbackButton = hidden(button("SendFeedback", RaterPopup.transform, "Send feedback", () =>
+        {
+            SharingHelpers.Email(FeedbackAddress, "Feedback", "", false);
+            RaterPopup.SetActive(false);
+        }).gameObject);
         popup.RateAppButton = hidden(button("RateApp", RaterPopup.transform, "Rate", () =>
         {
             Application.OpenURL("market://details?id=" + TrackedBundleVersion.bundleIdentifier);

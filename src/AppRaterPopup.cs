@@ -20,11 +20,6 @@ public class AppRaterPopup : MonoBehaviour
 	/////function that changes the stars given the amount pressed
 	public void UpdateStars(int index)
 	{
-		// Both buttons are hidden on every tap; only a changed rating shows one again, so tapping
-		// the same star twice leaves neither visible.
-		SendFeedbackButton.SetActive(false);
-		RateAppButton.SetActive(false);
-		
 		foreach(GameObject star in Stars)
 		{
 			if(star)
@@ -45,6 +40,10 @@ public class AppRaterPopup : MonoBehaviour
 		//// Only change the buttons and messages if the new value is different, that way we prevent the player to mess with buttons
 		if(index != currentStarRating)
 		{
+			// A changed rating hides both buttons and shows its own; an unchanged one keeps them.
+			SendFeedbackButton.SetActive(false);
+			RateAppButton.SetActive(false);
+
 			////if below 4 do the following
 			if(index < 4)
 			{

@@ -84,9 +84,7 @@ public class AudioCenter : MonoBehaviour
 			throw new UnityException("AudioCenter channel count must be at least 1!");
 		}
 		
-		// The pool is always created with 4 streams; channelCount is only checked here and never
-		// passed on.
-		Audio = new AudioCenterJNI(4);
+		Audio = new AudioCenterJNI(channelCount);
 	}
 	
 	/// <summary>

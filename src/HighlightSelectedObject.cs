@@ -36,10 +36,10 @@ public class HighlightSelectedObject : MonoBehaviour {
 		if(selected != null) {
 			float width, height;
 			var rt = HighlightObject.transform as RectTransform;
-			// Layout is recomputed only when the selection changes, so a selected object that
-			// moves or resizes keeps the old frame until selection changes again.
-			if(selected != lastSelected) {
-				lastPos = getSelectedObjectCenter(selected, out width, out height);
+			var center = getSelectedObjectCenter(selected, out width, out height);
+			// Layout is recomputed when the selection changes or the selected object moves.
+			if(selected != lastSelected || center != lastPos) {
+				lastPos = center;
 				if(rt != null) {
 					setupRectTransform(rt, lastPos, new Vector2(width, height));
 				} else {

@@ -655,8 +655,11 @@ public class LobbyScreen : MonoBehaviour
             Utils.MergeDictionary(newDefs, localData);
         }
         // Called again even if the lobby already loaded, which rebuilds machine arrays and replaces
-        // each button's click listener.
+        // each button's click listener; the level mods are then reapplied as at start.
+        bool reloaded = this.lobbyData != null;
         onJsonDataLoaded(localData);
+        if (reloaded && SaveMgr.IsDataLoaded)
+            ResetLobby();
     }
 
     /// <summary>

@@ -77,22 +77,20 @@ public class PeriodicInterstitialActivator : MonoBehaviour {
 	}
 
 	void initParams() {
-		// Zeroed first so missing settings or a parse failure end in both being 0, which disables
-		// this component.
-		secsBetweenAds = spinsBetweenAds = 0;
 		var l = LobbyScreen.Inst;
 		var dict = l == null ? null : l.AdSettings;
-		if(dict == null) {
-			Debug.LogWarning("Coulnd't init ads, settings were null. lobby=" + (l == null ? "nul" : l.gameObject.name));
+		var savedData = SaveDataMgr.Inst == null ? null : SaveDataMgr.Inst.PlayerState;
+		// Until the lobby's settings and the player's save have loaded, both stay -1 and Update
+		// retries; a parse failure ends in both being 0, which disables this component.
+		if(dict == null || savedData == null) {
 			return;
 		}
 
 		try {
 			secsBetweenAds = System.Convert.ToSingle(dict["min-time"]);
 			spinsBetweenAds = System.Convert.ToInt64(dict["min-spins"]);
-			var savedData = SaveDataMgr.Inst.PlayerState;
-			ticksAtStart = savedData == null ? 0 : savedData.LastInterstitialShownTicks;
-			spinsAtStart = savedData == null ? 0 : savedData.TotalSpins;
+			ticksAtStart = savedData.LastInterstitialShownTicks;
+			spinsAtStart = savedData.TotalSpins;
 		} catch {
 			secsBetweenAds = spinsBetweenAds = 0;
 		}

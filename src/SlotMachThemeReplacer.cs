@@ -24,8 +24,8 @@ public class SlotMachThemeReplacer : MonoBehaviour
 
 
     /// <summary>
-    /// Captured in Start from whatever the crossfade manager is playing, so a "BGM" entry that
-    /// fails to load falls back to the scene's opening track.
+    /// Captured before the first theme from whatever the crossfade manager is playing, so a "BGM"
+    /// entry that fails to load falls back to the track playing then.
     /// </summary>
     private AudioClip defaultBgm;
     /// <summary>
@@ -49,6 +49,9 @@ public class SlotMachThemeReplacer : MonoBehaviour
     /// </param>
     public void SetTheme(Dictionary<string, object> themeData)
     {
+        if (this.defaultBgm == null)
+            this.defaultBgm = this.BgmCrossfadeMgr.NowPlaying;
+
         // Reset defaults.
         for (int i = 0; i < createdObjects.Count; ++i)
         {
@@ -158,13 +161,6 @@ public class SlotMachThemeReplacer : MonoBehaviour
     }
 
 
-    void Start()
-    {
-        // Must run before the first SetTheme call, or a failed BGM load would fall back to a null
-        // default.
-        this.defaultBgm = this.BgmCrossfadeMgr.NowPlaying;
-    }
-
     private void resetColor(Image image)
     {
         image.color = new Color(1, 1, 1, 1);
@@ -238,10 +234,12 @@ public class SlotMachThemeReplacer : MonoBehaviour
         }
 
         // A leftover ImageAnimator from an earlier animation theme would keep overwriting the
-        // sprite with its frames, so it is removed.
+        // sprite with its frames, so it is removed; disabled first, so the frame its OnDisable
+        // writes back is cleared below.
         ImageAnimator anim = rt.GetComponent<ImageAnimator>();
         if (anim != null)
         {
+            anim.enabled = false;
             GameObject.Destroy(anim);
         }
 

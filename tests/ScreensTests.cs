@@ -136,7 +136,7 @@ public class ScreensTests
         Assert.Equal(Selectable.Transition.ColorTint, betUp.transition);
         var frames = host.Find("MachineBackground").GetComponent<ImageAnimator>().AnimationFrames;
         Assert.Equal(new[] { "gems-background", "gems-background-2" }, frames.Select(f => f.name));
-        Assert.Equal("default-music", host.Find("Music").GetComponent<AudioSource>().clip.name);
+        Assert.Equal("gems", host.Find("Music").GetComponent<AudioSource>().clip.name);
         Assert.Equal("pachinko-scatter", host.Scene.Mach.Defs.ScatterSymbolImage.name);
 
         host.Run("key Escape");

@@ -103,6 +103,8 @@ public class ServerTests : IDisposable
         Application.logMessageReceived += (c, st, t) => { if (c.StartsWith("OnSelectMachine")) selected.Add(c); };
         var host = Game.Start(null, KeyCode.None, 1, "http://127.0.0.1:" + port + "/defs");
         Game.State.IsAgeVerified = true;
+        Game.State.XpEarned = SlotPlayerData.GetMinXpForLevel(2);
+        host.Run("wait 0.5");
         using (new GameServer(port, new Dictionary<string, KeyValuePair<uint, string>>(), "{\"ads\":{\"min-time\":60,\"min-spins\":5}}"))
         {
             host.Run("wait 5");
@@ -112,6 +114,8 @@ public class ServerTests : IDisposable
         }
         Assert.Single(selected);
         Assert.Equal("fruit", Game.State.ActiveMachineName);
+        // The level-2 mod, applied before the defs arrived, is applied again over them.
+        Assert.Equal(50, host.Scene.Mach.Defs.BetAmounts[5]);
     }
 
     [Fact]

@@ -47,7 +47,8 @@ public class ServicesTests
     [Fact]
     public void AnInterstitialShowsOnlyOnceTheDefsSpinAndTimeThresholdsHavePassed()
     {
-        var host = Game.Start();
+        var dir = Game.NewDataDir();
+        var host = Game.Start(dir);
         host.Run("wait 2");
         Game.State.TotalSpins = 9;
         host.Run("wait 2");
@@ -61,6 +62,11 @@ public class ServicesTests
         Game.State.TotalSpins = 30;
         host.Run("wait 10");
         Assert.Equal(1, Advertisement.ShownCount);
+
+        // A returning player's last ad and spins come from the save: no ad right after start.
+        host = Game.Start(dir);
+        host.Run("wait 3");
+        Assert.Equal(0, Advertisement.ShownCount);
     }
 
     [Fact]

@@ -37,6 +37,7 @@ namespace UnityEngine
             ctorArgs = args ?? new object[0];
             if (className == "java.io.File") text = (string)ctorArgs[0];
             if (className == "android.content.Intent" && ctorArgs.Length > 0) fields["action"] = ctorArgs[0];
+            if (className == "android.media.SoundPool") AndroidDevice.Record("new SoundPool " + ctorArgs[0] + " streams");
         }
         public void Dispose() { }
         public override string ToString() { return text ?? className; }
