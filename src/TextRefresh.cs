@@ -31,7 +31,9 @@ public class TextRefresh : MonoBehaviour
 
             yield return null;
 
-            txt.text = cachedText;
+            // Null when OnDisable already put it back.
+            if (cachedText != null)
+                txt.text = cachedText;
             cachedText = null;
 
             yield return null;
