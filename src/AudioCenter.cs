@@ -84,7 +84,9 @@ public class AudioCenter : MonoBehaviour
 			throw new UnityException("AudioCenter channel count must be at least 1!");
 		}
 		
-		Audio = new AudioCenterJNI(channelCount);
+		// A later scene's AudioCenter keeps the pool already made.
+		if (Audio == null)
+			Audio = new AudioCenterJNI(channelCount);
 	}
 	
 	/// <summary>
@@ -139,8 +141,9 @@ public class AudioCenter : MonoBehaviour
 				// The id is returned before decoding finishes; playing it before the load-complete
 				// callback may produce no sound.
 				int soundId = SoundPool.Call<int>("load", afd, 1);
+				afd.Call("close");
 				Debug.Log("Load success! id=" + soundId + ", path=" + filename);
-				soundsSet.Add(soundId);
+				lock (soundsSet) soundsSet.Add(soundId);
 				return soundId;
 			}
 			catch(Exception ex)
@@ -156,7 +159,7 @@ public class AudioCenter : MonoBehaviour
 			// The id leaves the set only when SoundPool reports that the unload succeeded.
 			if (SoundPool.Call<bool>("unload", soundId)) 
 			{
-				soundsSet.Remove(soundId);
+				lock (soundsSet) soundsSet.Remove(soundId);
 			} 
 			else 
 			{
@@ -176,7 +179,8 @@ public class AudioCenter : MonoBehaviour
 			
 			public void onLoadComplete(AndroidJavaObject soundPool, int sampleId, int status)
 			{
-				audioCenter.soundsSet.Add(sampleId);
+				// Runs on a Java thread, so the set is locked as on the main thread.
+				lock (audioCenter.soundsSet) audioCenter.soundsSet.Add(sampleId);
 			}
 		}
 	}

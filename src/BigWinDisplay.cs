@@ -185,9 +185,8 @@ public class BigWinDisplay : MonoBehaviour
         // Fade out:
         while (curScale < 3)
         {
-            // Scale goes from 1 to 3 over FadeOutTime, so each second of FadeOutTime covers one
-            // scale unit.
-            curScale += (Time.deltaTime / FadeOutTime);
+            // Scale goes from 1 to 3 over FadeOutTime, two scale units.
+            curScale += (2f * Time.deltaTime / FadeOutTime);
 
             // Double-size while fading out.
             updateAnimation(curScale, 1f - (curScale - 1f) / 2);

@@ -179,7 +179,7 @@ public class BonusWheel : MonoBehaviour
 				// AngDragWhileSlowing.
 				if (RotatingWheel.angularVelocity > StoppingCutoffSpeed || RotatingWheel.angularVelocity < -StoppingCutoffSpeed) {
 					RotatingWheel.angularDrag = (t+=Time.deltaTime) < SecsOfFreeSpin ? 0 : AngDragWhileSlowing;
-				} else if (normalizedCloseness < .4f && RotatingWheel.angularVelocity > Physics2D.angularSleepTolerance*5) {
+				} else if (normalizedCloseness < .4f && Mathf.Abs(RotatingWheel.angularVelocity) > Physics2D.angularSleepTolerance*5) {
 					RotatingWheel.angularDrag = 0;
 				} else {
 					// Drag grows with the square of closeness, so the wheel brakes hardest near a
@@ -216,7 +216,7 @@ public class BonusWheel : MonoBehaviour
 		}
 		// Update the prize values
 		for (int i = 0; i < BaseSliceValues.Length; i++) {
-			SliceValues[i] = BaseSliceValues[i] * betMultiplier;
+			SliceValues[i] = (BigInteger) BaseSliceValues[i] * betMultiplier;
 			slices[i].GetComponentInChildren<TextMesh>(true).text = CashDisplay.FormatCash(SliceValues[i], true);
 		}
 	}

@@ -37,7 +37,7 @@ public class LaglessSoundEffectPlayer : MonoBehaviour {
 		var audioSources = GetComponentsInChildren<AudioSource>(true);
 		foreach (var src in audioSources) {
 			if (src.clip != null) {
-				clips.Add(src.clip.name.ToLowerInvariant(), src);
+				clips[src.clip.name.ToLowerInvariant()] = src;
 			}
 		}
 

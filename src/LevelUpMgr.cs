@@ -36,9 +36,8 @@ public class LevelUpMgr : MonoBehaviour
     {
         List<Dictionary<string, object>> modsActive = new List<Dictionary<string, object>>();
 
-        // Includes the given level itself. Any level at or above 5000 runs past the end of the
-        // array.
-        for (int i = 0; i <= level; i++)
+        // Includes the given level itself; levels past the end of the array have no bonuses.
+        for (int i = 0; i <= level && i < levelUpBonuses.Length; i++)
         {
             if (levelUpBonuses[i] == null) continue;
             string name;

@@ -631,6 +631,7 @@ public class LobbyScreen : MonoBehaviour
         {
             // Timeout or error.
             Debug.LogError(((!web.isDone) ? ("Timeout waiting for server defs!") : ("Error getting server defs: " + web.error)) + " Retrying...");
+            web.Dispose();
             // The local defs are shown at once on the first failure so the lobby is not blocked
             // while retries continue.
             if (this.lobbyData == null)
@@ -645,6 +646,7 @@ public class LobbyScreen : MonoBehaviour
         // Use Cached first then use what remote says. Doing this fixes built-in level-bonuses
         //  not being loaded when the level bonuses differ from server version.
         Dictionary<string, object> newDefs = Json.Deserialize(web.text) as Dictionary<string, object>;
+        web.Dispose();
         if (newDefs == null)
         {
             Debug.LogError("Retreived defs from server were empty or malformed.");

@@ -84,6 +84,8 @@ public class MenuAnimator : MonoBehaviour
         {
             StopCoroutine(closeAnim);
         }
+        // The stopped slides are forgotten; the caller keeps the handle of this one.
+        openAnim = closeAnim = null;
 
         for (int i = 0; i < ActiveWhenMenuOpened.Length; i++)
 		{
@@ -103,13 +105,14 @@ public class MenuAnimator : MonoBehaviour
         rt.anchoredPosition = new Vector2(x, rt.anchoredPosition.y);
 
         // The loop runs until x goes more than one unit past either end, then snaps exactly onto
-        // the end below.
-        while (x <= openX + 1 && x >= closeX - 1)
+        // the end below. It waits a frame at least once, so the caller holds this slide's handle
+        // before the handles are cleared, even when the menu is already at that end.
+        do
         {
             yield return null;
             x += dx * Time.deltaTime;
             rt.anchoredPosition = new Vector2(x, rt.anchoredPosition.y);
-        }
+        } while (x <= openX + 1 && x >= closeX - 1);
 
         rt.anchoredPosition = new Vector2(isOpening ? openX : closeX, rt.anchoredPosition.y);
 

@@ -49,6 +49,8 @@ public class PaylinesScreen : MonoBehaviour
         {
             Debug.Log((displays == null ? "nul" : displays.Length + string.Empty) + " ?!= " + Lines.Length);
             initDisplays();
+            // The new displays are all recolored below.
+            lastUnlockedLineIx = -1;
         }
 
         var rows = MachDefs == null ? 3 : MachDefs.Machine.Reels.SymbolCount;

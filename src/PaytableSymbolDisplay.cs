@@ -28,7 +28,7 @@ public class PaytableSymbolDisplay : MonoBehaviour
     {
         get
         {
-            // Converted once and cached; BaseValue changes after the first read do not update it.
+            // Converted once and cached until ReInit gives a new BaseValue.
             if (baseValueCached == null)
                 baseValueCached = (BigInteger)BaseValue;
             return baseValueCached;
@@ -51,6 +51,7 @@ public class PaytableSymbolDisplay : MonoBehaviour
         long[] payouts = dataSource.BasePayouts;
         // The first payout becomes the base value, so BasePayouts must not be empty.
         BaseValue = payouts[0];
+        baseValueCached = null;
 
         Text[] payoutFigures = this.GetComponentsInChildren<Text>(true);
 

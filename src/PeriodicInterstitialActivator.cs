@@ -72,8 +72,11 @@ public class PeriodicInterstitialActivator : MonoBehaviour {
 			return;
 		}
 		SlotPlayerData d = SaveDataMgr.Inst == null ? null : SaveDataMgr.Inst.PlayerState;
-		ticksAtStart = d.LastInterstitialShownTicks = DateTime.UtcNow.Ticks;
-		spinsAtStart = d.TotalSpins;
+		ticksAtStart = DateTime.UtcNow.Ticks;
+		if(d != null) {
+			d.LastInterstitialShownTicks = ticksAtStart;
+			spinsAtStart = d.TotalSpins;
+		}
 	}
 
 	void initParams() {

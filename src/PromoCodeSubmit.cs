@@ -144,6 +144,7 @@ public class PromoCodeSubmit : MonoBehaviour {
             str = str + "\nServer response error: \n" + www.error + "\n ";
             Debug.LogError("WWW Error: " + www.error);
         }
+        www.Dispose();
 			  
         GetComponentInChildren<InputField>(true).enabled = false;
         modalInstance = (GameObject)Instantiate(this.ResultsModal);

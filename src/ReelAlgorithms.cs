@@ -229,7 +229,7 @@ public class ReelAlgorithms {
 			
 			int randCell;
 			do {
-				randCell = UnityEngine.Random.Range(Defs.ReelsRowCount, reels[reelX].SymbolCodes.Length-1);
+				randCell = UnityEngine.Random.Range(Defs.ReelsRowCount, reels[reelX].SymbolCodes.Length);
 			} while (reels[reelX].SymbolCodes[randCell] == '*' && bonusScatterCells.Count >= 2);
 
 			if (reels[reelX].SymbolCodes[randCell] == '*') {
@@ -243,10 +243,13 @@ public class ReelAlgorithms {
 			if (DebugOutput) Debug.Log("GIVING BONUS GAME!");
 			// Swap out some random symbols on our board for bonuses to boost resulting bonus game % winnings
 			for (int i = bonusScatterCells.Count; i < 3; i++) { // top up to 3 bonus symbols in total.
-				int randomCell;
+				int randomCell, tries = 0;
+				// A reel whose scatters all show already has none left to swap in, so its cells are
+				// passed over for the first 100 tries.
 				do {
 					randomCell = UnityEngine.Random.Range(0, unmodifiedCells.Count);
-				} while (bonusScatterCells.Contains(randomCell));
+				} while (bonusScatterCells.Contains(randomCell) ||
+					(reels[(int) unmodifiedCells[randomCell].x].SymbolCodes.IndexOf('*', Defs.ReelsRowCount) < 0 && ++tries < 100));
 				int reelX = (int) unmodifiedCells[randomCell].x;
 				int reelPositionY = (int) unmodifiedCells[randomCell].y;
 				Machine.Reels.doSymbolSwap(reels[reelX], reelPositionY, '*');

@@ -84,15 +84,14 @@ public class SelectOnEnable : MonoBehaviour
 
     private IEnumerator selectNextFrame()
     {
-        // This logs ObjectToSelect before the null check below, so a missing target throws here
-        // instead of being skipped.
-        Debug.Log("SelectOnEnable: Next frame, selected changes from " + (selectedGob == null ? "nul" : selectedGob.GetFullName()) + " to " + ObjectToSelect.gameObject.GetFullName());
+        // On the first enable ObjectToSelect may still be empty, as Start fills it after OnEnable.
+        Debug.Log("SelectOnEnable: Next frame, selected changes from " + (selectedGob == null ? "nul" : selectedGob.GetFullName()) + " to " + (ObjectToSelect == null ? "nul" : ObjectToSelect.gameObject.GetFullName()));
 
         // The selection waits one frame so the event system has a chance to update before it
         // changes.
         yield return null;
 
-        Debug.Log("SelectOnEnable: Now changing selected from " + (selectedGob == null ? "nul" : selectedGob.GetFullName()) + " to " + ObjectToSelect.gameObject.GetFullName());
+        Debug.Log("SelectOnEnable: Now changing selected from " + (selectedGob == null ? "nul" : selectedGob.GetFullName()) + " to " + (ObjectToSelect == null ? "nul" : ObjectToSelect.gameObject.GetFullName()));
         if (EventSystem.current != null && ObjectToSelect != null)
         {
             ObjectToSelect.Select();

@@ -30,10 +30,7 @@ public class SinglePaylineDisplay : MonoBehaviour
     {
         if (LineNumberLabelUI != null)
         {
-            if (isLocked)
-            {
-                LineNumberLabelUI.color = isLocked ? TextColorLocked : textColorUnlocked;
-            }
+            LineNumberLabelUI.color = isLocked ? TextColorLocked : textColorUnlocked;
             // Labels are 1-based: index 0 shows "1".
             LineNumberLabelUI.text = string.Empty + (PaylineIndex+1);
         }

@@ -79,7 +79,7 @@ public class SlotMachHud : MonoBehaviour
         }
 
         var noBlocking = true;
-        for(int i=0; noBlocking && i < EscToLobbyWhenInactive.Length; i++)
+        for(int i=0; i < EscToLobbyWhenInactive.Length; i++)
         {
             // An object that was active last frame still blocks, so the same key press that closes
             // a popup does not also leave the screen.
@@ -90,8 +90,7 @@ public class SlotMachHud : MonoBehaviour
                 Debug.Log("noBlock=" + noBlocking + ", " + i + "=" + EscToLobbyWhenInactive[i].name + ", active=" + EscToLobbyWhenInactive[i].activeSelf +
                     ", wasActive=" + escBlockingObjs[i]);
             }
-            // Remembered for the next frame; the loop stops early once blocked, so later entries
-            // keep stale flags.
+            // Remembered for the next frame, for every entry.
             escBlockingObjs[i] = EscToLobbyWhenInactive[i].activeSelf;
         }
 

@@ -165,6 +165,11 @@ public class SlotMachLineBetMgr : MonoBehaviour
         WinningsDisplay.text = string.Empty;
     }
 
+    void OnDestroy()
+    {
+        SlotMachReelMgr.OnSpinResult -= Machine_OnSpinDone;
+    }
+
     void Update()
     {
         if (State == null || State.ActiveMachine == null)

@@ -98,7 +98,9 @@ public class SlotMachReel : MonoBehaviour
         cellDisplays = new ImageAnimator[rowCount + 1];
         cellPos = new Vector3[rowCount + 2];
 
-        scatterImg[0] = ReelMgr.Machine.Defs.ScatterSymbolImage;
+        // Awake's Init runs before the manager is assigned; the later Init sets the image.
+        if (ReelMgr != null)
+            scatterImg[0] = ReelMgr.Machine.Defs.ScatterSymbolImage;
 
         var rect = (transform as RectTransform).rect;
 

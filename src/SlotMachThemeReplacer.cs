@@ -39,6 +39,10 @@ public class SlotMachThemeReplacer : MonoBehaviour
     /// destroyed object leaves a stale entry behind.
     /// </summary>
     private readonly Dictionary<string, RectTransform> cachedObjs = new Dictionary<string,RectTransform>();
+    /// <summary>
+    /// Per Image or Text a theme has changed: puts back how it looked before the first theme.
+    /// </summary>
+    private readonly Dictionary<Object, Action> defaultLooks = new Dictionary<Object, Action>();
 
 
     /// <summary>
@@ -59,6 +63,11 @@ public class SlotMachThemeReplacer : MonoBehaviour
             // applied, so switching themes does not stack them.
             Destroy(createdObjects[i]);
         }
+        foreach (Action restoreLook in defaultLooks.Values)
+        {
+            restoreLook();
+        }
+        this.BgmCrossfadeMgr.FadeToTrack = this.defaultBgm;
         foreach (GameObject canvas in AlternateSearchRoots)
         {
             Button[] buttons = canvas.GetComponentsInChildren<Button>(true);
@@ -167,6 +176,31 @@ public class SlotMachThemeReplacer : MonoBehaviour
     }
 
     /// <summary>
+    /// Keeps how the image looks before a theme first changes it; the reset puts it back and stops
+    /// a theme's animation on it.
+    /// </summary>
+    private void saveDefaultLook(Image image)
+    {
+        if (defaultLooks.ContainsKey(image))
+        {
+            return;
+        }
+        Sprite sprite = image.sprite;
+        Color color = image.color;
+        defaultLooks[image] = () =>
+        {
+            ImageAnimator anim = image.GetComponent<ImageAnimator>();
+            if (anim != null)
+            {
+                anim.AnimationFrames = null;
+            }
+            image.overrideSprite = null;
+            image.sprite = sprite;
+            image.color = color;
+        };
+    }
+
+    /// <summary>
     /// When root is null, each AlternateSearchRoots entry is searched in order through a recursive
     /// call, and a warning is logged if nothing matches. When root is given, the cache is tried
     /// first.
@@ -232,6 +266,7 @@ public class SlotMachThemeReplacer : MonoBehaviour
         {
             return;
         }
+        saveDefaultLook(image);
 
         // A leftover ImageAnimator from an earlier animation theme would keep overwriting the
         // sprite with its frames, so it is removed; disabled first, so the frame its OnDisable
@@ -281,6 +316,7 @@ public class SlotMachThemeReplacer : MonoBehaviour
             Debug.LogWarning("Couldn't add animation to gob with no Image component. gob=" + rt.name);
             return;
         }
+        saveDefaultLook(image);
 
         ImageAnimator anim = rt.GetComponent<ImageAnimator>();
         if (anim == null)
@@ -289,7 +325,7 @@ public class SlotMachThemeReplacer : MonoBehaviour
         }
 
         var sprites = new List<Sprite>();
-        // A frame that fails to load is dropped without any log, so the animation can end up with
+        // A frame that fails to load is logged and dropped, so the animation can end up with
         // fewer frames than names, or with none.
         for (int i = 0; i < replacementAssets.Count; ++i)
         {
@@ -301,7 +337,10 @@ public class SlotMachThemeReplacer : MonoBehaviour
                     sprites.Add(sprite);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Debug.LogError("Couldn't load frame=" + replacementAssets[i] + ", ex=" + ex);
+            }
         }
 
         anim.AnimationFrames = sprites.ToArray();
@@ -313,6 +352,7 @@ public class SlotMachThemeReplacer : MonoBehaviour
     /// </summary>
     private void setButtonAnimation(Button btn, List<object> replacementAssets)
     {
+        saveDefaultLook(btn.image);
         btn.image.sprite = SpriteResourceCache.LoadSprite(replacementAssets[0].ToString());
         btn.transition = Selectable.Transition.SpriteSwap;
 
@@ -364,6 +404,17 @@ public class SlotMachThemeReplacer : MonoBehaviour
                     // Index 0 holds the original font size and index 1 the original anchored Y.
                     defaultSize = new float[] { text.fontSize, text.rectTransform.anchoredPosition.y };
                     defaultTextParams[text] = defaultSize;
+                    float[] defaults = defaultSize;
+                    Text themed = text;
+                    Font defaultFont = text.font;
+                    Color defaultColor = text.color;
+                    defaultLooks[text] = () =>
+                    {
+                        themed.font = defaultFont;
+                        themed.color = defaultColor;
+                        themed.fontSize = (int)defaults[0];
+                        themed.rectTransform.anchoredPosition = new Vector2(themed.rectTransform.anchoredPosition.x, defaults[1]);
+                    };
                 }
 
                 text.font = font;

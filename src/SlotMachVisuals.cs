@@ -66,6 +66,13 @@ public class SlotMachVisuals : MonoBehaviour
         GlobalMultDisplay.SetActive(false);
     }
 
+    void OnDestroy()
+    {
+        SlotMachReelMgr.OnStart -= onStart;
+        SlotMachReelMgr.OnReelsSpinning -= onSpinning;
+        SlotMachReelMgr.OnSpinResult -= onStopped;
+    }
+
     private void onStart(SlotMachReelMgr reelMgr)
     {
         if (Lights != null)
@@ -300,14 +307,16 @@ public class SlotMachVisuals : MonoBehaviour
 
         // Files are named by the spin's timestamp, the same key passed to the save call.
         var filepath = TakeScreenshotHelper.GetFilenameFor(timestamp);
-        Debug.Log("SCREENSHOT SUCCESS! t=" + timestamp + ", path=" + filepath);
         try
         {
             File.WriteAllBytes(filepath, toSave.EncodeToPNG());
+            Debug.Log("SCREENSHOT SUCCESS! t=" + timestamp + ", path=" + filepath);
         }
         catch (Exception err)
         {
             Debug.LogError("Unable to save screenshot, actually: " + err);
+            // No save animation for a picture that was not saved.
+            yield break;
         }
         yield return null;
 

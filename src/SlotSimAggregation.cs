@@ -20,7 +20,7 @@ public class SlotSimAggregation : MonoBehaviour
 			Debug.LogError("Cannot run SlotSimAggregation if SimulationCount is less than 1.");
 			enabled = false;
 		} else if(sim.SimTargetLevel <= 1) {
-			Debug.LogError("Cannot run SlotSimAggregation if SlotAutoSim.SimTargetLevel is less than 1.");
+			Debug.LogError("Cannot run SlotSimAggregation if SlotAutoSim.SimTargetLevel is less than 2.");
 			enabled = false;
 		} else if(sim.CalcLevelStats) {
 			Debug.LogError("Cannot run SlotSimAggregation if SlotAutoSim.CalcLevelStats mode is enabled.");

@@ -43,7 +43,7 @@ public class TakeScreenshotHelper : MonoBehaviour
         {
           // The 1x1 size is temporary; LoadImage resizes the texture to the picture it reads.
           tex = new Texture2D(1, 1);
-          tex.LoadImage(File.ReadAllBytes(filename));
+          if (!tex.LoadImage(File.ReadAllBytes(filename))) throw new UnityException("Couldn't read picture " + filename);
           CachedScreenshots[state.UpdateTimeTicks] = tex;
         }
         catch (Exception e)
@@ -71,8 +71,8 @@ public class TakeScreenshotHelper : MonoBehaviour
   {
     RenderTexture prevRT = MainCam.targetTexture;
 
-    // Sized to the screen at capture time; it is released after each capture, so every call makes
-    // a new one.
+    // Sized to the screen at capture time; it is released and destroyed after each capture, so
+    // every call makes a new one.
     if (RT == null) RT = new RenderTexture(Screen.width, Screen.height, 24, RenderTextureFormat.ARGB32);
     Texture2D tex = new Texture2D(RT.width, RT.height, TextureFormat.ARGB32, false, false);
 
@@ -109,7 +109,7 @@ public class TakeScreenshotHelper : MonoBehaviour
 
     // revert graphics settings that we temporarily changed
     MainCam.targetTexture = prevRT;
-    RT.Release(); RT = null;
+    RT.Release(); Destroy(RT); RT = null;
     MainCam.depth = prevCamDepth;
 
     for (int i = 0; i < disabled.Length; i++) DisabledDuringScreenshot[i].SetActive(disabled[i]);

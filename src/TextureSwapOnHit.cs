@@ -15,6 +15,8 @@ public class TextureSwapOnHit : MonoBehaviour
     void Start()
     {
         origTex = GetComponent<Renderer>().material.mainTexture;
+        // Starts idle: Update runs only from a hit on.
+        enabled = false;
     }
 
     void OnCollisionEnter2D(Collision2D c)

@@ -83,9 +83,9 @@ public class WheelEarnAnimation : MonoBehaviour
             {
                 float t01 = Mathf.Clamp01((tInv - i * animStaggerDur) / animDurPerItem);
                 t01 = Mathf.SmoothStep(0, 1, t01);
-                // Falls back to the current position, so symbols only scale when there is no
-                // destination.
-                var myDest = animDest == Vector3.zero ? gfx[i].transform.position : animDest;
+                // Falls back to the current position at the starting depth, so symbols only scale
+                // when there is no destination.
+                var myDest = animDest == Vector3.zero ? new Vector3(gfx[i].transform.position.x, gfx[i].transform.position.y, zpos) : animDest;
                 gfx[i].transform.position = Vector2.Lerp(new Vector2(pts[i].x, pts[i].y), myDest, t01);
                 // stair-step position before addig to animDest z.
                 gfx[i].transform.position += new Vector3(0, 0, myDest.z + 0.05f + i*0.01f);

@@ -9,13 +9,17 @@ public class BonusTests
     [Fact]
     public void EnoughScattersFlyToTheBonusAndOpenTheMachinesBonusGame()
     {
-        var host = Game.EnterMachine(Game.Start(), 1);
+        // The lobby applies the developers' mod while it shows: every spin gives the bonus, so the
+        // first spin tops the board up to three scatters, one a reel (seed 2 once showed two).
+        var host = Game.Start(seed: 2);
         host.Scene.LobbyScreen.DebugSlotMachMod = "{\"target\":\"fruit\",\"data\":{\"odds\":{\"bonus\":1}}}";
         host.Run("wait 0.5");
+        Game.EnterMachine(host, 1);
         host.Run("hold SpinButton 1.2");
         for (int i = 0; i < 60 && !host.Scene.Wheel.activeSelf; i++) host.Run("wait 1");
 
         Assert.True(host.Scene.Wheel.activeSelf);
+        Assert.Equal(1, Game.State.TotalSpins);
         Assert.True(host.Scene.Mach.Reels.GetScattersOnBoard() >= 3);
         Assert.Equal(1, host.Find("BonusSound").GetComponent<AudioSource>().PlayCount);
         Assert.False(host.Scene.Pachinko.activeSelf);
