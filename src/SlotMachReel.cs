@@ -279,6 +279,11 @@ public class SlotMachReel : MonoBehaviour
 
     void setPositions()
     {
+        // A reel disabled before it was given its codes, such as the source, has nothing to place.
+        if (string.IsNullOrEmpty(SymbolCodes))
+        {
+            return;
+        }
         for (int i = 0; i < cellDisplays.Length; i++)
         {
             // Cell i shows the code counting back from symIx; adding the string length before the

@@ -54,6 +54,12 @@ public class BonusTests
         Assert.Equal(balance + won, Game.State.Balance);
         host.Run("wait 5");
         Assert.False(host.Scene.Wheel.activeSelf);
+
+        // A prize past the int range is the slice times the bet all the same.
+        wheel.BaseSliceValues[0] = 2000000000;
+        host.Scene.Wheel.SetActive(true);
+        host.Run("wait 0.1");
+        Assert.Equal((BigInteger)4000000000L, wheel.SliceValues[0]);
     }
 
     [Fact]

@@ -32,6 +32,18 @@ public class ControlsTests
     }
 
     [Fact]
+    public void ABetManagerGoneFromTheSceneNoLongerTakesTheSpinResults()
+    {
+        var host = Game.EnterMachine(Game.Start(), 1);
+        Object.Destroy(host.Find("Controls").GetComponent<SlotMachLineBetMgr>());
+        host.Run("wait 0.1");
+        host.Run("click SpinButton");
+        host.Run("wait 6");
+        Assert.True(Game.State.LastSpinWinnings > 0, "the first spin is set up to win");
+        Assert.DoesNotContain("WinningsText", host.Show());
+    }
+
+    [Fact]
     public void OutOfRangeBetAndLineIndexesAreClampedToTheNearestEnd()
     {
         var host = Game.EnterMachine(Game.Start(), 1);

@@ -68,4 +68,37 @@ public class MachineTests
         for (int r = 0; r < reels.ReelCount; r++)
             for (int row = 0; row < reels.SymbolCount; row++) Assert.Equal(board[r, row], reels.GetCodeAt(r, row));
     }
+
+    [Fact]
+    public void AReelSourceLeftActiveInTheSceneStillMakesWorkingReels()
+    {
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (c, s, t) => { if (t == LogType.Exception) exceptions.Add(c); };
+        Application.logMessageReceived += log;
+        var host = Game.Start();
+        // Each reel made from an active source runs Awake before the manager is assigned.
+        host.Scene.Mach.Reels.ReelSource.gameObject.SetActive(true);
+        host.Run("wait 0.1");
+        Game.EnterMachine(host, 1);
+        host.Run("click SpinButton");
+        host.Run("wait 6");
+        Application.logMessageReceived -= log;
+
+        Assert.Empty(exceptions);
+        Assert.Equal(1, Game.State.TotalSpins);
+        Assert.Contains("reels, top row first:", host.Show());
+    }
+
+    [Fact]
+    public void ThePaytableRowsOfTheNextMachineReadTheirOwnBaseValues()
+    {
+        var host = Game.EnterMachine(Game.Start(), 1);
+        var row = host.Scene.Machine.GetComponentsInChildren<PaytableSymbolDisplay>()[0];
+        Assert.Equal((BigInteger)row.BaseValue, row.BaseValueBig);
+        var fruit = row.BaseValue;
+        host.Run("key Escape");
+        Game.EnterMachine(host, 2);
+        Assert.NotEqual(fruit, row.BaseValue);
+        Assert.Equal((BigInteger)row.BaseValue, row.BaseValueBig);
+    }
 }

@@ -120,10 +120,12 @@ public class ScreensTests
     [Fact]
     public void AMachineThemeSetsSpritesButtonsMusicAndScatterAndTheNextMachineResetsIt()
     {
-        var host = Game.EnterMachine(Game.Start(), 1);
+        var host = Game.Start();
+        var betUp = host.Scene.Machine.GetComponentsInChildren<Button>(true).First(b => b.name == "BetUp");
+        var sceneSprite = betUp.image.sprite;
+        Game.EnterMachine(host, 1);
         host.Run("wait 3");
         Assert.Equal("fruit-background", host.Find("MachineBackground").GetComponent<Image>().sprite.name);
-        var betUp = host.Find("BetUp").GetComponent<Button>();
         Assert.Equal(Selectable.Transition.SpriteSwap, betUp.transition);
         Assert.Equal("button-up-pressed", betUp.spriteState.pressedSprite.name);
         Assert.Equal("fruit", host.Find("Music").GetComponent<AudioSource>().clip.name);
@@ -142,25 +144,46 @@ public class ScreensTests
         host.Run("key Escape");
         Game.EnterMachine(host, 1);
         Assert.Null(host.Find("MachineBackground").GetComponent<ImageAnimator>());
+
+        // A button animated by one theme and given sprite states by the next shows the states only.
+        host.Run("call MachineTheme SlotMachThemeReplacer.SetTheme {\"BetUp\":[\"ui/button-up\",\"ui/button-up-lit\",\"ui/button-up\",\"ui/button-up-lit\",\"ui/button-up\"]}");
+        host.Run("wait 1");
+        Assert.Equal(5, betUp.GetComponent<ImageAnimator>().AnimationFrames.Length);
+        host.Run("call MachineTheme SlotMachThemeReplacer.SetTheme {\"BetUp\":[\"ui/button-up-pressed\"]}");
+        host.Run("wait 1");
+        Assert.Equal("button-up-pressed", betUp.image.overrideSprite.name);
+
+        // A theme without the button leaves it as the scene made it.
+        host.Run("call MachineTheme SlotMachThemeReplacer.SetTheme {}");
+        Assert.Same(sceneSprite, betUp.image.sprite);
     }
 
     [Fact]
     public void AThemeFontRecoloursAndScalesTheTexts()
     {
         var host = Game.Start();
+        var bet = host.Scene.Machine.GetComponentsInChildren<Text>(true).First(t => t.name == "BetText");
+        var sceneLook = (bet.font, bet.fontSize, bet.color, bet.rectTransform.anchoredPosition);
         Game.State.XpEarned = SlotPlayerData.GetMinXpForLevel(4);
         host.Run("click LevelUpOk");
         Game.EnterMachine(host, 3);
-        var bet = host.Find("BetText").GetComponent<Text>();
         Assert.Equal("casino", bet.font.name);
         Assert.Equal(21, bet.fontSize);
         Assert.Equal(new Color32(255, 215, 0, 255), (Color32)bet.color);
+
+        // The next machine's theme has no font: the texts look as the scene made them.
+        host.Run("click LevelUpOk");
+        host.Run("key Escape");
+        Game.EnterMachine(host, 1);
+        Assert.Equal(sceneLook, (bet.font, bet.fontSize, bet.color, bet.rectTransform.anchoredPosition));
     }
 
     [Fact]
     public void TheMenuSlidesOpenSelectsItsFirstButtonAndClosesAgain()
     {
         var host = Game.Start();
+        // With no object set, the menu selects its first button all the same.
+        host.Run("set Menu SelectOnEnable.ObjectToSelect null");
         host.Run("click MenuButton");
         host.Run("wait 0.5");
         Assert.Equal(0f, ((RectTransform)host.Scene.Menu.transform).anchoredPosition.x);
