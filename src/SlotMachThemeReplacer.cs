@@ -411,7 +411,9 @@ public class SlotMachThemeReplacer : MonoBehaviour
                     defaultLooks[text] = () =>
                     {
                         themed.font = defaultFont;
-                        themed.color = defaultColor;
+                        // The alpha stays as it is now: displays such as the big win fade their
+                        // texts in and out themselves.
+                        themed.color = new Color(defaultColor.r, defaultColor.g, defaultColor.b, themed.color.a);
                         themed.fontSize = (int)defaults[0];
                         themed.rectTransform.anchoredPosition = new Vector2(themed.rectTransform.anchoredPosition.x, defaults[1]);
                     };

@@ -75,7 +75,7 @@ namespace UnityEngine
                 case "android.content.pm.PackageManager.hasSystemFeature": return AndroidDevice.Features.Contains((string)a[0]);
                 case "android.content.res.AssetManager.openFd":
                     return new AndroidJavaObject("android.content.res.AssetFileDescriptor") { text = (string)a[0] };
-                case "android.content.res.AssetFileDescriptor.close": return null;
+                case "android.content.res.AssetFileDescriptor.close": AndroidDevice.Record("close " + text); return null;
                 case "java.io.File.toString": return text;
                 case "android.media.SoundPool.setOnLoadCompleteListener": listener = (AndroidJavaProxy)a[0]; return null;
                 case "android.media.SoundPool.load":
