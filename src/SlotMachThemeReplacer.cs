@@ -405,17 +405,16 @@ public class SlotMachThemeReplacer : MonoBehaviour
                     defaultSize = new float[] { text.fontSize, text.rectTransform.anchoredPosition.y };
                     defaultTextParams[text] = defaultSize;
                     float[] defaults = defaultSize;
-                    Text themed = text;
                     Font defaultFont = text.font;
                     Color defaultColor = text.color;
                     defaultLooks[text] = () =>
                     {
-                        themed.font = defaultFont;
+                        text.font = defaultFont;
                         // The alpha stays as it is now: displays such as the big win fade their
                         // texts in and out themselves.
-                        themed.color = new Color(defaultColor.r, defaultColor.g, defaultColor.b, themed.color.a);
-                        themed.fontSize = (int)defaults[0];
-                        themed.rectTransform.anchoredPosition = new Vector2(themed.rectTransform.anchoredPosition.x, defaults[1]);
+                        text.color = new Color(defaultColor.r, defaultColor.g, defaultColor.b, text.color.a);
+                        text.fontSize = (int)defaults[0];
+                        text.rectTransform.anchoredPosition = new Vector2(text.rectTransform.anchoredPosition.x, defaults[1]);
                     };
                 }
 
