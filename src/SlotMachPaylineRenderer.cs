@@ -94,7 +94,7 @@ public class SlotMachPaylineRenderer : MonoBehaviour
             {
                 continue;
             }
-            var vPrev = (Vector3)posTmp[i - 1] + (Vector3)offset;
+            var vPrev = new Vector3(posTmp[i - 1].x, posTmp[i - 1].y, ZPos) + (Vector3)offset;
             // Puts the particle at the segment's midpoint, slightly toward the camera.
             parts[i-1].transform.position = 0.5f * (v + vPrev) + new Vector3 (0, 0, -0.01f);
             var v2 = new Vector2(v.x-vPrev.x, v.y-vPrev.y);

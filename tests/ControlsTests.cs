@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -13,8 +14,14 @@ public class ControlsTests
         host.Run("click BetDown");
         Assert.Equal(1, plays(host, "DeniedSound"));
         host.Run("click BetUp");
+        host.Run("set PaylineRenderer SlotMachPaylineRenderer.ZPos -1");
         host.Run("click LinesUp");
         host.Run("click LinesUp");
+        host.Run("wait 0.1");
+        // each segment's particle sits on the drawn lines' depth, just toward the camera.
+        var drawn = host.Scene.Machine.GetComponentsInChildren<LineRenderer>().Where(l => l.name == "PaylineSource(Clone)").ToArray();
+        Assert.Equal(3, drawn.Length);
+        Assert.All(drawn.SelectMany(l => l.GetComponentsInChildren<ParticleSystem>().Take(6)), p => Assert.Equal(-1.01f, p.transform.position.z, 3));
         var screen = host.Show();
         Assert.Contains("BetText: 2 / 25", screen);
         Assert.Contains("LinesText: 3 / 9", screen);
