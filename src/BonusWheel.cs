@@ -222,7 +222,7 @@ public class BonusWheel : MonoBehaviour
 	}
 	
 	GameObject makeOne(int i, float radianAngle) {
-		GameObject newObj = Instantiate(CloneSource) as GameObject;
+		GameObject newObj = Instantiate(CloneSource);
 		Vector2 newPos = Radius * new Vector2(Mathf.Cos(radianAngle), Mathf.Sin(radianAngle));
 		newObj.transform.parent = RotatingWheel.transform;
 		newObj.transform.localRotation = Quaternion.Euler(0,0,radianAngle*Mathf.Rad2Deg);

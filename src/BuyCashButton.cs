@@ -35,8 +35,8 @@ public class BuyCashButton : MonoBehaviour {
 	    }
 
 	    // Calculate total amount it'll give you.	
-	    BigInteger initialAmount = (BigInteger)this.CoinAmount;
-	    var totalAmount = initialAmount + initialAmount * (BigInteger)PercentageBonus / (BigInteger)100;
+	    BigInteger initialAmount = this.CoinAmount;
+	    var totalAmount = initialAmount + initialAmount * PercentageBonus / 100;
         CoinsForPurchaseId[this.IapIdNumber] = totalAmount;
 
 		this.InitialAmount.text = CashDisplay.FormatCash(initialAmount, false);

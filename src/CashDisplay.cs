@@ -62,7 +62,7 @@ public class CashDisplay : MonoBehaviour
         var maxXp = SlotPlayerData.GetMinXpForLevel(level + 1);
         // Progress through the current level in thousandths, for example 150 XP in a 100 to 300
         // band gives 250. A band of zero width divides by zero.
-        var xpForNextLevel = (BigInteger)1000 * (xp - minXp) / (maxXp - minXp);
+        var xpForNextLevel = 1000 * (xp - minXp) / (maxXp - minXp);
 
         if (XpProgressDisplay != null && XpLevelDisplay != null)
         {

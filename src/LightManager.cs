@@ -107,12 +107,12 @@ public class LightManager : MonoBehaviour
         {
             while (lightGobs.Count < lightCount)
             {
-                lightGobs.Add((GameObject.Instantiate(lightGobs[0].gameObject) as GameObject).GetComponent<MeshRenderer>());
+                lightGobs.Add(GameObject.Instantiate(lightGobs[0].gameObject).GetComponent<MeshRenderer>());
                 lightGobs[lightGobs.Count - 1].transform.parent = lightGobs[0].transform.parent;
             }
         }
 
-        float actualWidth = (float)sizeVec.x / (float)colCount, actualHeight = (float)sizeVec.y / (float)rowCount;
+        float actualWidth = sizeVec.x / colCount, actualHeight = sizeVec.y / rowCount;
 
         // The grid is centred on the world origin, for example 10 columns start at -4.5 cell
         // widths.

@@ -67,7 +67,7 @@ public class PachinkoMinigame : MonoBehaviour
 			CoinControlSource.SetActive(false);
 		// A fresh set of coin controls is cloned on every enable; OnDisable and the payout routine
 		// destroy it.
-		coinControls = Instantiate(CoinControlSource) as GameObject;
+		coinControls = Instantiate(CoinControlSource);
 		coinControls.transform.SetParent(CoinControlSource.transform.parent, false);
 		coinControls.gameObject.SetActive(true);
 		disabledButtons = false;

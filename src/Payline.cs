@@ -28,7 +28,7 @@ public class Payline
             // Each digit is one cell index, so only indices 0 to 9 are possible; "12" reads as 1
             // and 2.
             if (indices[i] >= '0' && indices[i] <= '9') // .IsDigit, which I think could result in two-digit+ cell addrs.
-                gotIds.Add((int)(indices[i] - '0'));
+                gotIds.Add(indices[i] - '0');
         }
 
         CellIndices = gotIds.ToArray();

@@ -30,7 +30,7 @@ public class PaytableSymbolDisplay : MonoBehaviour
         {
             // Converted once and cached until ReInit gives a new BaseValue.
             if (baseValueCached == null)
-                baseValueCached = (BigInteger)BaseValue;
+                baseValueCached = BaseValue;
             return baseValueCached;
         }
     }

@@ -61,7 +61,7 @@ public class PromoCodeSubmit : MonoBehaviour {
         } else {
             var s = "\nPromo code " + code + "\n has already been used.\n ";
             Debug.LogError(s);
-            modalInstance = (GameObject)Instantiate(this.ResultsModal);
+            modalInstance = Instantiate(this.ResultsModal);
 		    modalInstance.transform.parent = this.transform;
 		    modalInstance.transform.localScale = new Vector3(1, 1, 1);
 		    var textChildren = modalInstance.GetComponentsInChildren<Text>();
@@ -87,8 +87,8 @@ public class PromoCodeSubmit : MonoBehaviour {
                 Debug.LogError("Couldn't parse JSON file.");
                 str += "\nError reading server response!\n ";
             } else {
-                var id = (uint)0;
-                var amount = (uint)0;
+                uint id = 0;
+                uint amount = 0;
                 var checksum = string.Empty;
                 var data = string.Empty;
                 var error = string.Empty;
@@ -134,7 +134,7 @@ public class PromoCodeSubmit : MonoBehaviour {
                     if (amount > 0) {
                         Debug.Log("Added " + amount + " chips to balance.");
                         str += ("\nAdded " + amount+ " chips to your balance.\n ");
-                        SaveDataMgr.Inst.PlayerState.AddBonus((BigInteger)amount, false);
+                        SaveDataMgr.Inst.PlayerState.AddBonus(amount, false);
                     }
                     // Only update used promo codes when the processing is successful
                     SaveDataMgr.Inst.PlayerState.SetUsedPromo(submittedCode);
@@ -147,7 +147,7 @@ public class PromoCodeSubmit : MonoBehaviour {
         www.Dispose();
 			  
         GetComponentInChildren<InputField>(true).enabled = false;
-        modalInstance = (GameObject)Instantiate(this.ResultsModal);
+        modalInstance = Instantiate(this.ResultsModal);
 		modalInstance.transform.parent = this.transform;
 		modalInstance.transform.localScale = new Vector3(1, 1, 1);
         modalInstance.transform.localPosition = Vector3.zero;

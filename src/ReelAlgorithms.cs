@@ -65,13 +65,13 @@ public class ReelAlgorithms {
 		BigInteger lastBalVal = null;
 		do {
 			setReelsRandomly();
-			lastBalVal = (BigInteger)this.Machine.Reels.CalcWinsOnBoard(out maxWinLineCount, null);
+			lastBalVal = this.Machine.Reels.CalcWinsOnBoard(out maxWinLineCount, null);
 			++tries;
 			if (tries > 1500) {
 				Debug.LogError("Retries maxed out!");
 				break;
 			}
-		} while (wantWin != (lastBalVal >= (BigInteger)bet));
+		} while (wantWin != (lastBalVal >= bet));
 		if (wantWin) {
 			Debug.Log("tries="+tries);
 		}

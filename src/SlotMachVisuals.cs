@@ -45,7 +45,7 @@ public class SlotMachVisuals : MonoBehaviour
     /// </summary>
     internal float GetSigmoidForWinnings(BigInteger amountWon)
     {
-        var betMult = amountWon / (BigInteger)Machine.BetAmount;
+        var betMult = amountWon / Machine.BetAmount;
         // Goes through a string so a BigInteger multiple of any size becomes a float.
         var x = float.Parse(betMult.ToString()) / 1000f;
         var ret = x / (1 + x);
@@ -122,7 +122,7 @@ public class SlotMachVisuals : MonoBehaviour
         }
 
         // Any total below 1 counts as a loss, and no win effects run.
-        if (winTotal < (BigInteger)1)
+        if (winTotal < 1)
         {
             // no anims if we lost
             if (Lights != null)
@@ -170,7 +170,7 @@ public class SlotMachVisuals : MonoBehaviour
 
 			// This replaces the match-5 result from the loop above: the big-win display is driven
 			// only by the win size, while the loop still decides the match-5 sound.
-			playMatch5 = (winTotal >= (BigInteger)(Machine.TotalBetAmount * 5L)) && (winTotal >= (BigInteger)(Machine.BetAmount * 10L));
+			playMatch5 = (winTotal >= Machine.TotalBetAmount * 5L) && (winTotal >= Machine.BetAmount * 10L);
         if (isScreenshot)
         {
             // is screenshot, will animate later
@@ -183,7 +183,7 @@ public class SlotMachVisuals : MonoBehaviour
 
 			// Shows half when the multiplier is active, which assumes that multiplier doubles the
 			// win.
-			BigWinnerDisplay.DisplayAmount = haveMulti ? winTotal / (BigInteger)2 : winTotal;
+			BigWinnerDisplay.DisplayAmount = haveMulti ? winTotal / 2 : winTotal;
             var origFadeIn = BigWinnerDisplay.FadeInTime;
             if (isScreenshot)
             {

@@ -306,7 +306,7 @@ public class SlotPlayerData
     public PlayerDataStates State
     {
         get { return (PlayerDataStates)(long)Data["state"]; }
-        set { setNewValue("state", (long)(int)value); }
+        set { setNewValue("state", (long)value); }
     }
 
 

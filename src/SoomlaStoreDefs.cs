@@ -59,9 +59,9 @@ public class SoomlaStoreDefs : MonoBehaviour, IStoreAssets {
     public void BuyCash(int packId) {
         bool found = false;
         for (int i=0; i<packs.Count && !found; i++) { // look for the pack in the loaded data
-            if (found = (packs[i]).CurrencyAmount == packId) {
+            if (found = packs[i].CurrencyAmount == packId) {
                 try {
-                    ((PurchasableVirtualItem)packs[i]).Buy("purch" + DateTime.UtcNow.Ticks);
+                    packs[i].Buy("purch" + DateTime.UtcNow.Ticks);
                     StartCoroutine(showLoadingIndicator());
                 } catch (Exception e) {
                     Debug.LogException(e);

@@ -45,7 +45,7 @@ public class WheelEarnAnimation : MonoBehaviour
             {
                 // The pool only grows; it is reused for later calls, and slot 0 is the source
                 // graphic added in Start.
-                gfx.Add((Instantiate(SymbolGraphicSource.gameObject) as GameObject).transform);
+                gfx.Add(Instantiate(SymbolGraphicSource.gameObject).transform);
             }
             gfx[i].transform.parent = this.transform;
             gfx[i].gameObject.SetActive(true);
@@ -71,7 +71,7 @@ public class WheelEarnAnimation : MonoBehaviour
         float animDurPerItem = animDur * Mathf.Min(0.5f, 0.14f * pts.Count);
         // Start delay between symbols, so the last one lands as the timer ends. With zero symbols
         // this divides by zero, but the loop below never reads it.
-        float animStaggerDur = (animDur - animDurPerItem) / (float)pts.Count;
+        float animStaggerDur = (animDur - animDurPerItem) / pts.Count;
         // A zero result is used as "no destination", and symbols then stay in place.
         Vector3 animDest = AnimationDestination == null ? Vector3.zero : AnimationDestination.position - (Vector3)(Vector2.one * 0.75f);
         while (t > 0)
