@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Advertisements;
-using MiniJSON;
 
 public class AdViewRewarder : MonoBehaviour {
 	public event System.Action OnAdViewed; 	/// <summary>Success! Ad shown; user earned reward (ie, shut off loading indicator)</summary>

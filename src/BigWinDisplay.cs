@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using System;
 
 /// <summary>
 /// Controller for an animating BIG WIN! display when the user wins a lot in the main game.

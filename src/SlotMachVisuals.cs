@@ -2,11 +2,9 @@ using System.Collections.Generic;
 using System.Collections;
 using System;
 using System.IO;
-using System.Linq;
 
 using MiniJSON;
 using UnityEngine;
-using UnityEngine.UI;
 
 public class SlotMachVisuals : MonoBehaviour
 {
