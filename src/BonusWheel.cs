@@ -54,8 +54,7 @@ public class BonusWheel : MonoBehaviour
 			float fudgedAngle = (LocalizedAngle + diffAngle/2 - OffsetAngle + 360) % 360;
 			// Reversed because the slices are laid out counter-clockwise while the angle grows the
 			// other way, and rounded up; the final modulo folds 1.0 back to index 0.
-			int retVal = Mathf.CeilToInt((1 - fudgedAngle / 360f) * BaseSliceValues.Length) % BaseSliceValues.Length;
-			return retVal;
+			return Mathf.CeilToInt((1 - fudgedAngle / 360f) * BaseSliceValues.Length) % BaseSliceValues.Length;
 		}
 	}
 	

@@ -87,9 +87,9 @@ public class LightManager : MonoBehaviour
 
         // Each edge loop holds count - 1 lights so the corners are not doubled, for example 10
         // columns and 6 rows give 2 * (9 + 5) = 28 lights.
-        int octets = verticalOnly ? 0 : colCount - 1, notOcets = horizontalOnly ? 0 : rowCount - 1;
+        int numX = verticalOnly ? 0 : colCount - 1, numY = horizontalOnly ? 0 : rowCount - 1;
 
-        int lightCount = 2 * (octets + notOcets);
+        int lightCount = 2 * (numX + numY);
 
         LightsOn = new bool[lightCount];
 
@@ -121,26 +121,26 @@ public class LightManager : MonoBehaviour
         startPos.x *= actualWidth;
         startPos.y *= actualHeight;
 
-        // Indices run around the border: bottom from 0, right from octets, top from
-        // octets+notOcets, left from 2*octets+notOcets.
-        for (int c = 0; c < octets && !verticalOnly; c++)
+        // Indices run around the border: bottom from 0, right from numX, top from
+        // numX+numY, left from 2*numX+numY.
+        for (int c = 0; c < numX && !verticalOnly; c++)
         {
             // Do bottom edge
             // Horizontal
             lightGobs[c].transform.position = startPos + new Vector2(c * actualWidth, 0);
 
             // Do top edge
-            lightGobs[c + octets + notOcets].transform.position = startPos + new Vector2((octets - c) * actualWidth, notOcets * actualHeight);
+            lightGobs[c + numX + numY].transform.position = startPos + new Vector2((numX - c) * actualWidth, numY * actualHeight);
         }
 
-        for (int c = 0; c < notOcets && !horizontalOnly; c++)
+        for (int c = 0; c < numY && !horizontalOnly; c++)
         {
             // Do right edge
             // Vertical
-            lightGobs[c + octets].transform.position = startPos + new Vector2((colCount - 1) * actualWidth, c * actualHeight);
+            lightGobs[c + numX].transform.position = startPos + new Vector2((colCount - 1) * actualWidth, c * actualHeight);
 
             // Do left edge
-            lightGobs[c + octets + octets + notOcets].transform.position = startPos + new Vector2(0, (rowCount - 1 - c) * actualHeight);
+            lightGobs[c + numX + numX + numY].transform.position = startPos + new Vector2(0, (rowCount - 1 - c) * actualHeight);
         }
 
         lights = lightGobs.ToArray();
@@ -214,8 +214,7 @@ public class LightManager : MonoBehaviour
         {
             // Each light takes the state of the next one, so the pattern moves one index backwards
             // per step.
-            bool prev = LightsOn[(c + 1) % LightsOn.Length];
-            rotated[c] = prev;
+            rotated[c] = LightsOn[(c + 1) % LightsOn.Length];
         }
 
         LightsOn = rotated;

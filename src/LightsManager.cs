@@ -194,8 +194,7 @@ public class LightsManager : MonoBehaviour
 		for(int ii = 0; ii < LightsOn.Length; ii++) {
 			// Each light takes its successor's state, shifting the pattern one slot per step with
 			// wraparound.
-			var val = LightsOn[(ii + 1) % LightsOn.Length];
-			tmpBool[ii] = val;
+			tmpBool[ii] = LightsOn[(ii + 1) % LightsOn.Length];
 		}
 		LightsOn = tmpBool;
 		dirty = true;

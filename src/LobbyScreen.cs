@@ -733,7 +733,7 @@ public class LobbyScreen : MonoBehaviour
             machineFiles[i] = achieved.ToString();
             // A missing "level" gives 0, which means unlocked from the start.
             unlockLevels[i] = ! data.TryGetValue("level", out achieved) ? 0 : 
-                unlockLevels[i] = Convert.ToInt32(achieved);
+                Convert.ToInt32(achieved);
             this.checkUnlockStatus(i); // make initial setting
 
             attachButtonEvent(i);

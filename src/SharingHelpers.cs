@@ -220,8 +220,7 @@ internal static class SharingHelpers
     private string getDataDir(AndroidJavaObject context)
     {
       AndroidJavaObject applicationInfo = context.Call<AndroidJavaObject>("getApplicationInfo");
-      string dataDir = applicationInfo.Get<string>("dataDir");
-      return dataDir;
+      return applicationInfo.Get<string>("dataDir");
     }
 
     // Builds a share intent
@@ -313,8 +312,7 @@ internal static class SharingHelpers
         AndroidJavaObject jFile = new AndroidJavaObject("java.io.File", fullPathToFile);
         Debug.Log("context=" + context + ", file=" + jFile.Call<string>("toString"));
 
-        AndroidJavaObject newUri = FileProviderClass.CallStatic<AndroidJavaObject>("getUriForFile", context, LORDALIA_FILEPROVIDER, jFile);
-        return newUri;
+        return FileProviderClass.CallStatic<AndroidJavaObject>("getUriForFile", context, LORDALIA_FILEPROVIDER, jFile);
       }
       catch (Exception e)
       {

@@ -230,8 +230,7 @@ public class SlotMachThemeReplacer : MonoBehaviour
         {
             for (int i = 0; trans == null && i < this.AlternateSearchRoots.Length; ++i)
             {
-                var root2 = this.AlternateSearchRoots[i];
-                trans = findObjectWithName(name, root2);
+                trans = findObjectWithName(name, this.AlternateSearchRoots[i]);
             }
 
             if (trans == null)

@@ -46,8 +46,7 @@ public class SlotMachVisuals : MonoBehaviour
         var betMult = amountWon / Machine.BetAmount;
         // Goes through a string so a BigInteger multiple of any size becomes a float.
         var x = float.Parse(betMult.ToString()) / 1000f;
-        var ret = x / (1 + x);
-        return ret;
+        return x / (1 + x);
     }
 
     void Start()

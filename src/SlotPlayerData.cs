@@ -897,7 +897,6 @@ public class SlotPlayerData
             mult *= 10;
             i++;
         }
-        BigInteger ans = value * mult;
-        return ans;
+        return value * mult;
     }
 }

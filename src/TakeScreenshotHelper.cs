@@ -159,7 +159,6 @@ public class TakeScreenshotHelper : MonoBehaviour
       Directory.CreateDirectory(dir);
     }
     DateTime dt = new DateTime(stateCreationTime, DateTimeKind.Utc);
-    string fname = Path.Combine(dir, Utils.GetDatedFileString(dt, 2) + ".png");
-    return fname;
+    return Path.Combine(dir, Utils.GetDatedFileString(dt, 2) + ".png");
   }
 }
