@@ -23,14 +23,14 @@ public class BuyCashButton : MonoBehaviour {
 	private void Update() {
 		// Get amounts from lobby iap increase function, i.e. most recent calcualted win and possibly additional purchase or promotional bonuses.
     	if (LobbyScreen.Inst != null) {
-            double scale;
-            double percentBonus;
-            double factor;
-    		LobbyScreen.Inst.GetBuyChipsAmount(this.IapIdNumber-1, out this.CoinAmount, out factor, out scale, out percentBonus);
+            double tierBonus;
+            double additionalBonus;
+            double playerMultiple;
+    		LobbyScreen.Inst.GetBuyChipsAmount(this.IapIdNumber-1, out this.CoinAmount, out playerMultiple, out tierBonus, out additionalBonus);
 
             // Display.
-            this.PercentageBonus = Mathf.RoundToInt((float)(scale * (1 + percentBonus) * 100));
-            this.CoinAmount = (long)(this.CoinAmount * factor);
+            this.PercentageBonus = Mathf.RoundToInt((float)(tierBonus * (1 + additionalBonus) * 100));
+            this.CoinAmount = (long)(this.CoinAmount * playerMultiple);
 	    }
 
 	    // Calculate total amount it'll give you.	

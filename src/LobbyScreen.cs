@@ -617,12 +617,12 @@ public class LobbyScreen : MonoBehaviour
     private IEnumerator updateDefsFromServer(Dictionary<string, object> localData)
     {
         WWW web = new WWW(this.RemoteDefUrl);
-        WaitForSeconds oneSec = new WaitForSeconds(0.25f);
+        WaitForSeconds pollInterval = new WaitForSeconds(0.25f);
         int i;
         // Polls every 0.25 s up to 30 times, so each attempt times out after about 7.5 seconds.
         for (i = 0; i < 30; i++)
         {
-            yield return oneSec; // use yield instead f no querying online on schlow things.
+            yield return pollInterval; // use yield instead f no querying online on schlow things.
             if (web.isDone)
                 break;
         }
@@ -700,8 +700,8 @@ public class LobbyScreen : MonoBehaviour
         {
             // see what data they have.
             var data = defVal[i] as Dictionary<string, object>;
-            object achieved;
-            List<object> fxTex = data.TryGetValue("tex", out achieved) ? achieved as List<object> : null;
+            object value;
+            List<object> fxTex = data.TryGetValue("tex", out value) ? value as List<object> : null;
 
             if (fxTex == null || fxTex.Count < 1) // consider N/A textures to be an error, as these are replaced in slot machine.
             {
@@ -727,13 +727,13 @@ public class LobbyScreen : MonoBehaviour
 
             // read the defs to see which definition is assigned for this - used when entering a machine, or
             // when displaying more stuff about that machine, etc.
-            if ( ! data.TryGetValue("defs", out achieved))
+            if ( ! data.TryGetValue("defs", out value))
                 continue; // skip the machine, though slot will be wasted.
 
-            machineFiles[i] = achieved.ToString();
+            machineFiles[i] = value.ToString();
             // A missing "level" gives 0, which means unlocked from the start.
-            unlockLevels[i] = ! data.TryGetValue("level", out achieved) ? 0 : 
-                Convert.ToInt32(achieved);
+            unlockLevels[i] = ! data.TryGetValue("level", out value) ? 0 : 
+                Convert.ToInt32(value);
             this.checkUnlockStatus(i); // make initial setting
 
             attachButtonEvent(i);

@@ -100,13 +100,11 @@ public class PaylineTextureRenderer : MonoBehaviour
 
         Texture2D texture = new Texture2D(totalWidth, totalHeight, TextureFormat.ARGB32, false, true);
         var clearClr = new Color(1f, 0f, 1f, 0f);
-        // Swapping the names keeps x inside the width and y inside the height, so the whole
-        // texture is cleared to transparent.
-        for (int y = 0; y < totalWidth; y++)
+        for (int x = 0; x < totalWidth; x++)
         {
-            for (int x = 0; x < totalHeight; x++)
+            for (int y = 0; y < totalHeight; y++)
             {
-                texture.SetPixel(y, x, clearClr);
+                texture.SetPixel(x, y, clearClr);
             }
         }
 

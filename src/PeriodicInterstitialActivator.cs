@@ -80,8 +80,8 @@ public class PeriodicInterstitialActivator : MonoBehaviour {
 	}
 
 	void initParams() {
-		var l = LobbyScreen.Inst;
-		var dict = l == null ? null : l.AdSettings;
+		var lobby = LobbyScreen.Inst;
+		var dict = lobby == null ? null : lobby.AdSettings;
 		var savedData = SaveDataMgr.Inst == null ? null : SaveDataMgr.Inst.PlayerState;
 		// Until the lobby's settings and the player's save have loaded, both stay -1 and Update
 		// retries; a parse failure ends in both being 0, which disables this component.

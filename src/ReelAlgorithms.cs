@@ -134,8 +134,8 @@ public class ReelAlgorithms {
 		if (wantsWin) {
 			if (this.DebugOutput) printReels("Before:");
 			for (int i = 0; i < linesWon.Count; i++) {
-				var crap = linesWon[i];
-				if (crap.Count > 0) {	
+				var lineWon = linesWon[i];
+				if (lineWon.Count > 0) {	
 					try {
 						this.setLineOnReels(linesWon[i]);
 					} catch (Exception e) {
@@ -153,8 +153,8 @@ public class ReelAlgorithms {
 				reels[reelIx].SymbolCodes = this.Machine.Reels.setChar(reels[reelIx].SymbolCodes, cell, '*');
 			}
 
-			int crapl ;
-			this.Machine.Reels.CalcWinsOnBoard(out crapl, this.winningLines);
+			int longestMatch;
+			this.Machine.Reels.CalcWinsOnBoard(out longestMatch, this.winningLines);
 			remainingMaxLines = this.winningLines.Count;
 			if (DebugOutput) printReels("With *s, lines=" + remainingMaxLines);
 

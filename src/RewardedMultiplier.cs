@@ -146,10 +146,10 @@ public class RewardedMultiplier : MonoBehaviour
 	/// </summary>
 	string formatTime(float t)
     {
-		int t100 = (int)t;//t100ths are leftover from the `float` type.
-		int hr = t100 / 3600;
-		int min = (t100 % 3600) / 60;
-		int secs = (t100 % 60);
+		int wholeSecs = (int)t;
+		int hr = wholeSecs / 3600;
+		int min = (wholeSecs % 3600) / 60;
+		int secs = (wholeSecs % 60);
 		return string.Format("{0:D2}:{1:D2}:{2:D2}", hr, min, secs);
     }
 }

@@ -151,21 +151,21 @@ public class SlotAutoSim : MonoBehaviour
 	IEnumerator calculateLevelUpStats(int maxLevel)
 	{
 		// The level-up screen is suppressed so forced level-ups do not block the loop.
-		var mx = Lobby.LvUpMgr;
-		mx.SuppressLvUpScreen = true;
+		var lvUpMgr = Lobby.LvUpMgr;
+		lvUpMgr.SuppressLvUpScreen = true;
 		var sb = new StringBuilder();
 		BigInteger sumSpins = 0;
 		sb.AppendLine("Level,MaxBet,XpNeeded,SpinsToNextLvl,TotalSpins");
-		for(var ni = 1; ni <= maxLevel; ni++) {
-			levelUpTo(ni);
-			var activeMods = mx.GetModsActiveAtLevel(ni);
-			foreach(var md in activeMods) {
-				Lobby.ApplyMod(md);
+		for(var level = 1; level <= maxLevel; level++) {
+			levelUpTo(level);
+			var activeMods = lvUpMgr.GetModsActiveAtLevel(level);
+			foreach(var mod in activeMods) {
+				Lobby.ApplyMod(mod);
 			}
 			yield return StartCoroutine(calcMaxBet());
-			Debug.Log("COMPLETE Level " + ni + " maxbet=" + curMaxBet);
-			var xpDif = SlotPlayerData.GetMinXpForLevel(ni + 1) - SaveDataMgr.Inst.PlayerState.XpEarned;
-			sb.Append(ni).Append(',');
+			Debug.Log("COMPLETE Level " + level + " maxbet=" + curMaxBet);
+			var xpDif = SlotPlayerData.GetMinXpForLevel(level + 1) - SaveDataMgr.Inst.PlayerState.XpEarned;
+			sb.Append(level).Append(',');
 			sb.Append(curMaxBet).Append(',');
 			sb.Append(xpDif).Append(',');
 			// Estimate assumes XP earned per spin is half the bet; e.g. 1000 XP at max bet 100
@@ -180,7 +180,7 @@ public class SlotAutoSim : MonoBehaviour
 		Debug.Log("Level Xp Sums: " + SlotPlayerData.cachedSums.Print());
 		Debug.Log("Level Xp Values: " + SlotPlayerData.cachedVals.Print());
 		Debug.Log("results:\n" + sb);
-		mx.SuppressLvUpScreen = false;
+		lvUpMgr.SuppressLvUpScreen = false;
 	}
 
 	void levelUpTo(int levelTarget)

@@ -118,9 +118,9 @@ public class SlotMachDefs : MonoBehaviour
     public int GetSymbolBias(char symbolCode, int matchCount)
     {
         Dictionary<string, System.Object> weights = Weights;
-        System.Object symbolStr;
+        System.Object bias;
         string matchCountStr = new string(symbolCode, matchCount);
-        if (!weights.TryGetValue(matchCountStr, out symbolStr))
+        if (!weights.TryGetValue(matchCountStr, out bias))
         {
             int defaultValue = DefaultSymbolBias;
             // A missing weight is derived from the default and cut to 3/5 for each symbol past
@@ -128,10 +128,10 @@ public class SlotMachDefs : MonoBehaviour
             // for matches of 3, 4 and 5.
             for (int i = 3; i < matchCount; ++i)
                 defaultValue = (defaultValue * 3) / 5;
-            weights[matchCountStr] = symbolStr = defaultValue; 
+            weights[matchCountStr] = bias = defaultValue; 
         }
 
-        return Convert.ToInt32(symbolStr);
+        return Convert.ToInt32(bias);
     }
 
     /// <summary>Return the Dictionary containing all symbol weights for this machine.</summary>

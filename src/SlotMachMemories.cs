@@ -30,7 +30,7 @@ public class SlotMachMemories : MonoBehaviour
     // Focus is restored after the load so pad or keyboard navigation keeps its place, if that
     // object is still active.
     GameObject sel = EventSystem.current.currentSelectedGameObject;
-    TakeScreenshotHelper.Instance.GetStateSnapshop(Mems[ix], t2d =>
+    TakeScreenshotHelper.Instance.GetStateSnapshot(Mems[ix], t2d =>
     {
       if (ix == startIx)
       {

@@ -105,8 +105,8 @@ public class SocialPlatformMgr : MonoBehaviour {
     }
 
     // Scores are posted as a long, so the value must fit in 64 bits.
-    long v = BigInteger.ToInt64(val);
-    Social.ReportScore(v, leaderboard_ids[(int)category], (bool success) => {
+    long score = BigInteger.ToInt64(val);
+    Social.ReportScore(score, leaderboard_ids[(int)category], (bool success) => {
       Debug.Log("Reported to leaderboard. type=" + category + ", value=" + val + ", success=" + success);
     });
   }
@@ -159,13 +159,13 @@ public class SocialPlatformMgr : MonoBehaviour {
   /// SetActive isn't called every frame.
   /// </summary>
   void Update() {
-    var v = this.SignInButton.gameObject.activeSelf;
-    var w = !Social.localUser.authenticated;
-    if (v != w) {
-      this.SignInButton.gameObject.SetActive(w);
-      this.LeaderboardButton.gameObject.SetActive(!w);
-      this.AchievementsButton.gameObject.SetActive(!w);
-      this.GPGSignOutButton.gameObject.SetActive(!w);
+    var signInShown = this.SignInButton.gameObject.activeSelf;
+    var signedOut = !Social.localUser.authenticated;
+    if (signInShown != signedOut) {
+      this.SignInButton.gameObject.SetActive(signedOut);
+      this.LeaderboardButton.gameObject.SetActive(!signedOut);
+      this.AchievementsButton.gameObject.SetActive(!signedOut);
+      this.GPGSignOutButton.gameObject.SetActive(!signedOut);
     }
   }
 

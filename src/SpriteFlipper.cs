@@ -38,10 +38,10 @@ public class SpriteFlipper : MonoBehaviour
             flipTime += 2 * TimeBetweenFlips;
         }
 
-        bool b = flipTime < 0;
+        bool flipped = flipTime < 0;
         if (FlipX)
-            flip.horizontal = b ^ initX;
+            flip.horizontal = flipped ^ initX;
         if (FlipY)
-            flip.vertical = b ^ initY;
+            flip.vertical = flipped ^ initY;
     }
 }

@@ -27,12 +27,12 @@ public class StatsDisplay : MonoBehaviour
     {
         float t = 1f / UpdatesPerSecond;
         // Time.time is scaled, so during slow motion these refreshes come less often in real time.
-        float unscaledTime = Time.time;
-        if (unscaledTime - lastUpdate < t)
+        float now = Time.time;
+        if (now - lastUpdate < t)
         {
             return;
         }
-        lastUpdate = unscaledTime;
+        lastUpdate = now;
         updateNew();
     }
 

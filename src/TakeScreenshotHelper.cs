@@ -25,7 +25,7 @@ public class TakeScreenshotHelper : MonoBehaviour
   /// </summary>
   public static readonly Dictionary<long, Texture2D> CachedScreenshots = new Dictionary<long, Texture2D>();
 
-  public void GetStateSnapshop(SlotPlayerData state, Action<Texture2D> onComplete)
+  public void GetStateSnapshot(SlotPlayerData state, Action<Texture2D> onComplete)
   {
     Texture2D tex;
     if (CachedScreenshots.TryGetValue(state.UpdateTimeTicks, out tex))

@@ -97,7 +97,7 @@ public class MemoriesTests
         tex.SetPixel(2, 1, new Color(0, 0, 1, 0.5f));
         File.WriteAllBytes(file, tex.EncodeToPNG());
         Texture2D loaded = null;
-        TakeScreenshotHelper.Instance.GetStateSnapshop(state, t => loaded = t);
+        TakeScreenshotHelper.Instance.GetStateSnapshot(state, t => loaded = t);
         Assert.Equal(3, loaded.width);
         Assert.Equal(tex.GetPixels32(), loaded.GetPixels32());
     }
