@@ -30,11 +30,10 @@ public class SlotMachAutoSpin : MonoBehaviour
 
         // Block system sleeping while the machine is auto-spinning
         int sleepTimeout = Screen.sleepTimeout;
-        // -1 is SleepTimeout.NeverSleep and -2 is SystemSetting. The value is written only when it
-        // changes.
-        if ((sleepTimeout == -1) != AutoSpinning)
+        // The value is written only when it changes.
+        if ((sleepTimeout == SleepTimeout.NeverSleep) != AutoSpinning)
         {
-            Screen.sleepTimeout = (AutoSpinning ? -1 : -2);
+            Screen.sleepTimeout = (AutoSpinning ? SleepTimeout.NeverSleep : SleepTimeout.SystemSetting);
         }
 
         if (!Machine.IsIdle || !AutoSpinning)
