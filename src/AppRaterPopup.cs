@@ -15,8 +15,6 @@ public class AppRaterPopup : MonoBehaviour
 	private string LowStarsMessage = "Looks like we've got some work to do. Care to send us feedback? ";
 	private string HighStarsMessage = "Great! Would you mind rating us?";
 	
-	private void Start() {
-	}
 	/////function that changes the stars given the amount pressed
 	public void UpdateStars(int index)
 	{

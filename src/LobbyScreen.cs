@@ -359,11 +359,6 @@ public class LobbyScreen : MonoBehaviour
         }
     }
 
-    private void Awake()
-    {
-
-    }
-
     /// <summary>
     /// Initialize the lobby, after load and etc. Sets up the machine buttons;
     /// </summary>

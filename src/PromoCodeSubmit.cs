@@ -14,16 +14,6 @@ public class PromoCodeSubmit : MonoBehaviour {
     private uint requestId;
     private string submittedCode;
 
-	// Use this for initialization
-	void Start () {
-	
-	}
-	
-	// Update is called once per frame
-	void Update () {
-	
-	}
-
     /// <summary>Get rid of submit button and results modal, in case the crazy slider is disabled.</summary>
     void OnDisable() {
         if (modalInstance != null) {
