@@ -134,14 +134,14 @@ public class LobbyScreen : MonoBehaviour
         // bonuses, rather than throwing.
         try
         {
-            List<object> valueViewer = (lobbyData["buy-chips"] as Dictionary<string, object>)["values"] as List<object>;
+            List<object> values = (lobbyData["buy-chips"] as Dictionary<string, object>)["values"] as List<object>;
 
             // "values":[9[00, 3500, 10000, 100000]],
-            baseChips = Convert.ToInt64(valueViewer[index]);
+            baseChips = Convert.ToInt64(values[index]);
 
             // "tier-bonus":[0, 0.5, 1.5, 3],
-            valueViewer = (lobbyData["buy-chips"] as Dictionary<string, object>)["tier-bonus"] as List<object>;
-            tierBonus = Convert.ToDouble(valueViewer[index]);
+            values = (lobbyData["buy-chips"] as Dictionary<string, object>)["tier-bonus"] as List<object>;
+            tierBonus = Convert.ToDouble(values[index]);
 
             // "player-multiplier":2,  
             playerMultiple = Convert.ToDouble((lobbyData["buy-chips"] as Dictionary<string, object>)["player-multiplier"]);

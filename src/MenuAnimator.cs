@@ -134,18 +134,18 @@ public class MenuAnimator : MonoBehaviour
         if (PlatformDetectionHelpers.IsTvPlatform() && closeAnim == null && openAnim == null)
         {
             // Use this query if we need to auto-hide it AFTER it's been opened.
-            bool nothingSelected = true;
+            bool selectedElsewhere = true;
             var selectedGob = EventSystem.current.currentSelectedGameObject;
             for (int i = 0; i < CloseMenuWhenDeselected.Length; i++)
             {
                 // An empty selection counts as still selected, so the menu only closes when focus
                 // moves onto something else.
-                nothingSelected &= 
+                selectedElsewhere &= 
                     (selectedGob != null) &&
                     (selectedGob != CloseMenuWhenDeselected[i].gameObject);
             }
 
-            if (nothingSelected)
+            if (selectedElsewhere)
             {
                 CloseMenu();
             }
