@@ -151,14 +151,14 @@ public class TakeScreenshotHelper : MonoBehaviour
   /// Makes the screenshot folder if needed; the file name comes from the ticks read as UTC, so
   /// equal ticks give the same file.
   /// </summary>
-  public static string GetFilenameFor(long stateCreationTime)
+  public static string GetFilenameFor(long stateTimestamp)
   {
     string dir = Path.Combine(Application.persistentDataPath, ScreenshotDirName);
     if (!Directory.Exists(dir))
     {
       Directory.CreateDirectory(dir);
     }
-    DateTime dt = new DateTime(stateCreationTime, DateTimeKind.Utc);
+    DateTime dt = new DateTime(stateTimestamp, DateTimeKind.Utc);
     return Path.Combine(dir, Utils.GetDatedFileString(dt, 2) + ".png");
   }
 }
