@@ -9,8 +9,8 @@ public class BonusWheel : MonoBehaviour
 {
 	public GameObject CloneSource; // Clone this object for slices.
 	public Rigidbody2D RotatingWheel;
-	public float AngDragWhileSlowing; // The angular drag from 0 time to SecsOfFreeSpin.  Set higher to slow the wheel faster while it's stopping.
-	public float AngDragWhileStopping; // The angular drag when SecsOfFreeSpin is passed.  Set lower to slow the wheel slower while it's stopping.
+	public float AngDragWhileSlowing; // The angular drag once SecsOfFreeSpin have passed, above StoppingCutoffSpeed.  Set higher to slow the wheel faster while it's stopping.
+	public float AngDragWhileStopping; // The angular drag at full closeness below StoppingCutoffSpeed.  Set lower to slow the wheel slower while it's stopping.
 	public float StoppingCutoffSpeed;
 	public Transform PointerRoot;
 	public float PointerDisplacementAngle;
